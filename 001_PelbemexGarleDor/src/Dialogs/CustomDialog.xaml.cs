@@ -1,0 +1,68 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.ComponentModel;
+
+
+namespace Pelbemex.GarleDor.Dialogs
+{
+    /// <summary>
+    /// Interaction logic for CustomDialog.xaml
+    /// </summary>
+    public partial class CustomDialog : Window, INotifyPropertyChanged
+    {
+        /// <summary>
+        /// Two-button form: "Yes" and "No", with the middle button collapsed.
+        /// </summary>
+        public CustomDialog(string msg)
+        {
+            DialogMsg = msg;
+            CancelText = "No";
+
+            this.DataContext = this;
+            Owner = Application.Current.MainWindow;
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// The base constructor has already bound the old values. These are plain auto-properties,
+        /// so notifications are raised to refresh the buttons.
+        /// </summary>
+        public CustomDialog(string msg, string ot, string o2, string ct) : this(msg)
+        {
+            OkText = ot;
+            Ok2Text = o2;
+            CancelText = ct;
+            Button2Visibility = Visibility.Visible;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("OkText"));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Ok2Text"));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("CancelText"));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Button2Visibility"));
+        }
+
+        public string DialogMsg { get; set; }
+        public string OkText { get; set; } = "Yes";
+        public string Ok2Text { get; set; } = "No";
+        public string CancelText { get; set; } = "Cancel";
+        public Visibility Button2Visibility { get; set; } = Visibility.Collapsed;
+
+        /// <summary>
+        /// 0 is the first button and 1 the middle one. Cancel closes with DialogResult false and
+        /// leaves Option unchanged, so callers check DialogResult first.
+        /// </summary>
+        public int Option = 0;
+        // Important, enable dynamic binding
+        public event PropertyChangedEventHandler PropertyChanged = null;
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            Option = 0;
+            DialogResult = true;
+        }
+
+        private void Button_Click_1(object sender, RoutedEventArgs e)
+        {
+            Option = 1;
+            DialogResult = true;
+        }
+    }
+}

@@ -1,7 +1,6 @@
 using Pelbemex.GarleDor.Grids.Elements;
 using Pelbemex.GarleDor.Hardware.Sensors;
 using Pelbemex.GarleDor.Hardware.Sensors.Capabilities;
-using Pelbemex.GarleDor.Utility.Serialisation;
 using Pelbemex.GarleDor.Utility.TemplateSelectors;
 using System;
 using System.Collections.Generic;

@@ -18,7 +18,6 @@ using System.Windows.Markup;
 using Pelbemex.GarleDor.Hardware.Filtering;
 using System.Xml.Serialization;
 using System.Xml;
-using Pelbemex.GarleDor.Utilities;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.ServiceModel.Discovery;
 using Pelbemex.GarleDor.TcpServer;

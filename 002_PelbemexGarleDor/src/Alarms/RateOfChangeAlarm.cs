@@ -13,10 +13,10 @@ namespace Pelbemex.GarleDor.Alarms
         private double prevTime = 0;
         public override void RefProperty_ValueChanged(object sender, EventArgs e)
         {
-            var now = DateTimeToDaysConverter.DateTimeToDays() / 86400d;
+            var now = DateTimeToDaysConverter.DateTimeToDays() * 86400d;
             var actualRef = (float) RefProperty.Value;
-            // The first call measures against a stored reading and time of zero, since nothing
-            // earlier has been recorded.
+            // The rate is in units per second. The first call measures against a stored reading
+            // and time of zero, since nothing earlier has been recorded.
             Reference = (float) ((actualRef - prevReference) / (now - prevTime));
             prevReference = actualRef;
             // The previous values must be updated only after the rate is computed, or the

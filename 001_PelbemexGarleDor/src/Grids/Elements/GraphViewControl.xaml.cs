@@ -14,7 +14,6 @@ using System.Timers;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
-using Pelbemex.GarleDor.Resources;
 
 namespace Pelbemex.GarleDor.Grids.Elements
 {

@@ -66,7 +66,7 @@ namespace Pelbemex.GarleDor.Grids.Resolvers
             var gl = new GridLayout(GridView.Columns, GridView.Rows);
             bool ret = true;
 
-            foreach (var c in GridView.Children)
+            foreach (IGridElement c in GridView.Children)
             {
 
                 // The search always starts at (0, 0), so earlier children get the first free

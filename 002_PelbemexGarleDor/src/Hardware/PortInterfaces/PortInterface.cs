@@ -1,0 +1,505 @@
+using Pelbemex.GarleDor.Hardware.DataFraming;
+using Pelbemex.GarleDor.Hardware.DataFraming.Requests;
+using Pelbemex.GarleDor.Hardware.Filtering;
+using Pelbemex.GarleDor.Hardware.Ports;
+using Pelbemex.GarleDor.Hardware.Sensors;
+using Pelbemex.GarleDor.Hardware.Sensors.Capabilities;
+using Pelbemex.GarleDor.Hardware.Sensors.Properties;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
+using System.Threading;
+
+namespace Pelbemex.GarleDor.Hardware.PortInterfaces
+{
+    /// <summary>
+    /// Talks Modbus RTU to the sensors on one port. Connect starts a worker that cycles the
+    /// registered sensors: it writes their Pending properties and reads their temperatures.
+    /// </summary>
+    [Serializable]
+    [DataContract(Namespace = "http://www.pelbemex.example/Pelbemex.GarleDor.Hardware.PortInterfaces", IsReference = true)]
+    [KnownType(typeof(TcpClientPortInterface))]
+    public class PortInterface : INotifyPropertyChanged
+    {
+        private static readonly ModbusFraming rtuFraming = new ModbusRtuFraming();
+
+        private string id;
+
+        [NonSerialized]
+        private IPort port;
+        [NonSerialized]
+        private PortStats statistics;
+        [NonSerialized]
+        private List<Sensor> registeredSensors;
+        [NonSerialized]
+        private Thread worker;
+        [NonSerialized]
+        private volatile bool running;
+        [NonSerialized]
+        private byte[] reply;
+        [NonSerialized]
+        private AutoResetEvent replyReceived;
+        [NonSerialized]
+        private ushort transactionId;
+
+        [field: NonSerialized]
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Counts of the traffic on this interface.
+        /// </summary>
+        [Serializable]
+        public class PortStats : INotifyPropertyChanged
+        {
+            [field: NonSerialized]
+            public event PropertyChangedEventHandler PropertyChanged;
+
+            public int Requests { get; private set; }
+            public int Replies { get; private set; }
+            public int Errors { get; private set; }
+            public int Timeouts { get; private set; }
+
+            public void CountRequest()
+            {
+                this.Requests++;
+                this.RaisePropertyChanged("Requests");
+            }
+
+            public void CountReply()
+            {
+                this.Replies++;
+                this.RaisePropertyChanged("Replies");
+            }
+
+            public void CountError()
+            {
+                this.Errors++;
+                this.RaisePropertyChanged("Errors");
+            }
+
+            public void CountTimeout()
+            {
+                this.Timeouts++;
+                this.RaisePropertyChanged("Timeouts");
+            }
+
+            public void ResetAllStats()
+            {
+                this.Requests = 0;
+                this.Replies = 0;
+                this.Errors = 0;
+                this.Timeouts = 0;
+                this.RaisePropertyChanged("Requests");
+                this.RaisePropertyChanged("Replies");
+                this.RaisePropertyChanged("Errors");
+                this.RaisePropertyChanged("Timeouts");
+            }
+
+            private void RaisePropertyChanged(string propName)
+            {
+                this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propName));
+            }
+        }
+
+        [DataMember]
+        public string Id
+        {
+            get { return this.id; }
+            set
+            {
+                this.id = value;
+                this.RaisePropertyChanged("Id");
+            }
+        }
+
+        [DataMember]
+        public string Name { get; set; }
+
+        [DataMember]
+        public int SensorCap { get; set; }
+
+        /// <summary>
+        /// Milliseconds to wait for a reply.
+        /// </summary>
+        [DataMember]
+        public int Timeout { get; set; } = 500;
+
+        [DataMember]
+        public Dictionary<string, string> Filters { get; set; } = new Dictionary<string, string>();
+
+        [DataMember]
+        public CompatibliltyFilter CFilter { get; set; }
+
+        [DataMember]
+        public ObservableCollection<Sensor> Sensors { get; set; } = new ObservableCollection<Sensor>();
+
+        /// <summary>
+        /// The port is not saved: a loaded or cloned interface starts on "None".
+        /// </summary>
+        public IPort Port
+        {
+            get
+            {
+                if (this.port == null)
+                {
+                    this.port = new EmptyPort();
+                }
+                return this.port;
+            }
+            set
+            {
+                this.port = value;
+                this.RaisePropertyChanged("Port");
+            }
+        }
+
+        public PortStats Statistics
+        {
+            get
+            {
+                if (this.statistics == null)
+                {
+                    this.statistics = new PortStats();
+                }
+                return this.statistics;
+            }
+        }
+
+        public bool IsConnected
+        {
+            get { return this.running; }
+        }
+
+        protected virtual ModbusFraming Framing
+        {
+            get { return rtuFraming; }
+        }
+
+        private List<Sensor> RegisteredSensors
+        {
+            get
+            {
+                if (this.registeredSensors == null)
+                {
+                    this.registeredSensors = new List<Sensor>();
+                }
+                return this.registeredSensors;
+            }
+        }
+
+        /// <summary>
+        /// Puts a sensor into the cycle. A sensor that has left Sensors is passed over.
+        /// </summary>
+        public void RegisterConnectRequest(Sensor sensor)
+        {
+            sensor.PortInterface = this;
+            lock (this.RegisteredSensors)
+            {
+                if (!this.RegisteredSensors.Contains(sensor))
+                {
+                    this.RegisteredSensors.Add(sensor);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds a sensor while there is room under SensorCap, giving it its Id and, unless its
+        /// address is fixed, the lowest free address from 1. Returns null when the interface is
+        /// full. sensors is the list that shows this interface's sensors.
+        /// </summary>
+        public Sensor AddSensor(Sensor sensor, ObservableCollection<Sensor> sensors)
+        {
+            if (this.Sensors.Count >= this.SensorCap)
+            {
+                return null;
+            }
+            if (!(sensor is FixedAddressSensor))
+            {
+                long address = 1;
+                while (this.Sensors.Any(s => s.SlaveAddress == address))
+                {
+                    address++;
+                }
+                sensor.SlaveAddress = address;
+            }
+            this.Sensors.Add(sensor);
+            if (sensors != null && sensors != this.Sensors)
+            {
+                sensors.Add(sensor);
+            }
+            sensor.Id = this.Id + this.Sensors.Count;
+            this.RegisterConnectRequest(sensor);
+            return sensor;
+        }
+
+        /// <summary>
+        /// Opens the port and starts the worker. Does nothing on "None" or when already connected.
+        /// </summary>
+        public virtual void Connect()
+        {
+            if (this.running || this.Port is EmptyPort)
+            {
+                return;
+            }
+            try
+            {
+                this.Port.Init();
+            }
+            catch (Exception e)
+            {
+                this.Statistics.CountError();
+                Console.WriteLine("Couldn't open port " + this.Port.Name + ": " + e.Message);
+                return;
+            }
+            this.running = true;
+            this.worker = new Thread(this.Cycle) { IsBackground = true };
+            this.worker.Start();
+            this.RaisePropertyChanged("IsConnected");
+        }
+
+        /// <summary>
+        /// Stops the worker; the port itself stays open for other interfaces.
+        /// </summary>
+        public virtual void Disconnect()
+        {
+            this.running = false;
+            if (this.worker != null && this.worker != Thread.CurrentThread)
+            {
+                this.worker.Join();
+            }
+            this.worker = null;
+            this.RaisePropertyChanged("IsConnected");
+        }
+
+        /// <summary>
+        /// Reads the given properties of a sensor now, when connected.
+        /// </summary>
+        public void LoadValues(Sensor sensor, List<BaseProperty> properties)
+        {
+            if (!this.running)
+            {
+                return;
+            }
+            foreach (BaseProperty p in properties)
+            {
+                this.ReadProperty(sensor, p);
+            }
+        }
+
+        private void Cycle()
+        {
+            while (this.running)
+            {
+                List<Sensor> sensors;
+                lock (this.RegisteredSensors)
+                {
+                    sensors = this.RegisteredSensors.Where(s => this.Sensors.Contains(s)).ToList();
+                }
+                foreach (Sensor s in sensors)
+                {
+                    if (!this.running)
+                    {
+                        break;
+                    }
+                    this.Poll(s);
+                }
+                Thread.Sleep(sensors.Count == 0 ? 100 : 10);
+            }
+        }
+
+        private void Poll(Sensor sensor)
+        {
+            this.WritePending(sensor);
+            bool answered = sensor.Temperature == null || this.ReadProperty(sensor, sensor.Temperature);
+            foreach (var alarm in sensor.Alarms)
+            {
+                if (answered && alarm.RefProperty != null && alarm.RefProperty != sensor.Temperature)
+                {
+                    answered = this.ReadProperty(sensor, alarm.RefProperty);
+                }
+            }
+            if (sensor.IsAttached != answered)
+            {
+                sensor.IsAttached = answered;
+            }
+            if (sensor.IsError == answered)
+            {
+                sensor.IsError = !answered;
+            }
+        }
+
+        /// <summary>
+        /// Writes every Pending property. A StatusProperty is written when one of its linked
+        /// properties is Pending; the linked properties are not written on their own.
+        /// </summary>
+        private void WritePending(Sensor sensor)
+        {
+            List<BaseProperty> properties = sensor.Capabilities.SelectMany(c => c.Properties).ToList();
+            HashSet<BaseProperty> linked = new HashSet<BaseProperty>();
+            foreach (StatusProperty sp in properties.OfType<StatusProperty>())
+            {
+                if (sp.Items != null)
+                {
+                    linked.UnionWith(sp.Items.Select(i => i.LinkedProp));
+                }
+            }
+            foreach (BaseProperty p in properties)
+            {
+                if (linked.Contains(p))
+                {
+                    continue;
+                }
+                StatusProperty status = p as StatusProperty;
+                bool pending = p.Pending || (status != null && status.Items != null && status.Items.Any(i => i.LinkedProp.Pending));
+                if (pending && this.WriteProperty(sensor, p))
+                {
+                    p.Pending = false;
+                }
+            }
+        }
+
+        private bool ReadProperty(Sensor sensor, BaseProperty property)
+        {
+            Type storageType = StorageType(property);
+            ushort count = RegisterCount(storageType);
+            ushort[] registers = this.Transact(sensor, Request.Read((ushort)sensor.GetRegister(property), count));
+            if (registers == null)
+            {
+                return false;
+            }
+            ulong raw = 0;
+            foreach (ushort r in registers)
+            {
+                raw = (raw << 16) | r;
+            }
+            try
+            {
+                property.StorageValue = ToStorageValue(raw, storageType);
+                property.Pending = false;
+                return true;
+            }
+            catch (Exception)
+            {
+                this.Statistics.CountError();
+                return false;
+            }
+        }
+
+        private bool WriteProperty(Sensor sensor, BaseProperty property)
+        {
+            Type storageType = StorageType(property);
+            ushort count = RegisterCount(storageType);
+            ulong raw = unchecked((ulong)Convert.ToInt64(property.StorageValue));
+            ushort[] values = new ushort[count];
+            for (int i = count - 1; i >= 0; i--)
+            {
+                values[i] = (ushort)(raw & 0xFFFF);
+                raw >>= 16;
+            }
+            return this.Transact(sensor, Request.Write((ushort)sensor.GetRegister(property), values)) != null;
+        }
+
+        /// <summary>
+        /// Sends one request and waits for its reply. Interfaces that share the port take turns.
+        /// Returns null on a timeout, a bad frame or an exception reply.
+        /// </summary>
+        private ushort[] Transact(Sensor sensor, Request request)
+        {
+            IPort p = this.Port;
+            lock (p)
+            {
+                p.IsBusy = true;
+                if (this.replyReceived == null)
+                {
+                    this.replyReceived = new AutoResetEvent(false);
+                }
+                this.replyReceived.Reset();
+                this.reply = null;
+                p.FrameReceived += this.Port_FrameReceived;
+                try
+                {
+                    byte address = (byte)sensor.SlaveAddress;
+                    ushort sent = ++this.transactionId;
+                    this.Statistics.CountRequest();
+                    p.TransmitBytes(this.Framing.Frame(address, request.ToPdu(), sent), this.Timeout);
+                    if (!this.replyReceived.WaitOne(this.Timeout))
+                    {
+                        this.Statistics.CountTimeout();
+                        return null;
+                    }
+                    byte unit;
+                    ushort received;
+                    byte[] pdu = this.Framing.Unframe(this.reply, out unit, out received);
+                    ushort[] values = pdu == null || unit != address || (this.Framing is ModbusTcpFraming && received != sent) ? null : request.ParseReply(pdu);
+                    if (values == null)
+                    {
+                        this.Statistics.CountError();
+                        return null;
+                    }
+                    this.Statistics.CountReply();
+                    return values;
+                }
+                catch (Exception)
+                {
+                    this.Statistics.CountError();
+                    return null;
+                }
+                finally
+                {
+                    p.FrameReceived -= this.Port_FrameReceived;
+                    p.IsBusy = false;
+                }
+            }
+        }
+
+        private void Port_FrameReceived(object sender, FrameReceivedArgs e)
+        {
+            this.reply = e.Frame;
+            this.replyReceived.Set();
+        }
+
+        /// <summary>
+        /// The storage type is the generic argument of the property's class.
+        /// </summary>
+        public static Type StorageType(BaseProperty property)
+        {
+            Type t = property.GetType();
+            while (!t.IsGenericType)
+            {
+                t = t.BaseType;
+            }
+            return t.GetGenericArguments()[0];
+        }
+
+        /// <summary>
+        /// 16 bits or less take one register; 32 bits take two, high word first.
+        /// </summary>
+        public static ushort RegisterCount(Type storageType)
+        {
+            return (ushort)Math.Max(1, Marshal.SizeOf(storageType) / 2);
+        }
+
+        private static object ToStorageValue(ulong raw, Type storageType)
+        {
+            switch (Type.GetTypeCode(storageType))
+            {
+                case TypeCode.Byte: return (byte)raw;
+                case TypeCode.SByte: return (sbyte)raw;
+                case TypeCode.Int16: return (short)raw;
+                case TypeCode.UInt16: return (ushort)raw;
+                case TypeCode.Int32: return (int)raw;
+                case TypeCode.UInt32: return (uint)raw;
+                default: return Convert.ChangeType(raw, storageType);
+            }
+        }
+
+        public void RaisePropertyChanged(string propName)
+        {
+            this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propName));
+        }
+    }
+}

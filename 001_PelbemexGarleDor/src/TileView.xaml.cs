@@ -1,4 +1,5 @@
 using Pelbemex.GarleDor.Grids;
+using System.ComponentModel;
 using System.Windows.Controls;
 
 namespace Pelbemex.GarleDor
@@ -6,7 +7,7 @@ namespace Pelbemex.GarleDor
     /// <summary>
     /// The tile view: the current page of the grid and its commands.
     /// </summary>
-    public partial class TileView : UserControl
+    public partial class TileView : UserControl, INotifyPropertyChanged
     {
         public TileView()
         {
@@ -15,6 +16,29 @@ namespace Pelbemex.GarleDor
             InitializeComponent();
         }
 
-        public GridViewManager GVM { get; set; }
+        private GridViewManager gvm;
+
+        /// <summary>
+        /// A loaded session replaces the manager, so the change is announced.
+        /// </summary>
+        public GridViewManager GVM
+        {
+            get { return this.gvm; }
+            set
+            {
+                this.gvm = value;
+                this.RaisePropertyChanged("GVM");
+            }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public void RaisePropertyChanged(string propName)
+        {
+            if (this.PropertyChanged != null)
+            {
+                this.PropertyChanged(this, new PropertyChangedEventArgs(propName));
+            }
+        }
     }
 }

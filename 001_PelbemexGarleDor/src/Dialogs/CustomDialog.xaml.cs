@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
@@ -39,11 +40,44 @@ namespace Pelbemex.GarleDor.Dialogs
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Button2Visibility"));
         }
 
+        /// <summary>
+        /// One button for each option, in place of the buttons above. The chosen option's Result
+        /// becomes OptionResult. A Result of 0 declines: it closes with DialogResult false, so
+        /// "No" and "Cancel" never read as a confirmation. Any other Result closes with true.
+        /// </summary>
+        public CustomDialog(string msg, List<ButtonOption> options) : this(msg)
+        {
+            ButtonOptions = options;
+            ButtonsVisibility = Visibility.Collapsed;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("ButtonOptions"));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("ButtonsVisibility"));
+        }
+
+        public class ButtonOption
+        {
+            public ButtonOption(string text, int result)
+            {
+                this.Text = text;
+                this.Result = result;
+            }
+
+            public string Text { get; private set; }
+            public int Result { get; private set; }
+        }
+
+        public static List<ButtonOption> YesNoButtons
+        {
+            get { return new List<ButtonOption> { new ButtonOption("Yes", 1), new ButtonOption("No", 0) }; }
+        }
+
         public string DialogMsg { get; set; }
         public string OkText { get; set; } = "Yes";
         public string Ok2Text { get; set; } = "No";
         public string CancelText { get; set; } = "Cancel";
         public Visibility Button2Visibility { get; set; } = Visibility.Collapsed;
+        public Visibility ButtonsVisibility { get; set; } = Visibility.Visible;
+        public List<ButtonOption> ButtonOptions { get; set; }
+        public int OptionResult { get; private set; }
 
         /// <summary>
         /// 0 is the first button and 1 the middle one. Cancel closes with DialogResult false and
@@ -63,6 +97,12 @@ namespace Pelbemex.GarleDor.Dialogs
         {
             Option = 1;
             DialogResult = true;
+        }
+
+        private void OptionButton_Click(object sender, RoutedEventArgs e)
+        {
+            OptionResult = ((sender as Button).DataContext as ButtonOption).Result;
+            DialogResult = OptionResult != 0;
         }
     }
 }

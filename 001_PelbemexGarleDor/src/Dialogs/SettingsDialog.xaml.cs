@@ -161,5 +161,13 @@ namespace Pelbemex.GarleDor.Dialogs
         {
             MainGrid.Focus();
         }
+
+        /// <summary>
+        /// A value the user sets is Pending until the device confirms it, so the next cycle writes it.
+        /// </summary>
+        private void Property_SourceUpdated(object sender, System.Windows.Data.DataTransferEventArgs e)
+        {
+            ((e.TargetObject as FrameworkElement).DataContext as Hardware.Sensors.Properties.BaseProperty).Pending = true;
+        }
     }
 }

@@ -234,17 +234,18 @@ namespace Pelbemex.GarleDor.Grids
 
         private GridViewSurrogate surrogate;
         /// <summary>
-        /// Built once and cached. Resolver, Rows and Columns are captured on the first call.
+        /// Built once and cached. Resolver, Rows and Columns are taken again on every call, so a
+        /// resized view is saved at its new size.
         /// </summary>
         public GridViewSurrogate GetSurrogate()
         {
             if (this.surrogate == null)
             {
                 this.surrogate = new GridViewSurrogate();
-                this.surrogate.Resolver = this.Resolver;
-                this.surrogate.Rows = this.Rows;
-                this.surrogate.Columns = this.Columns;
             }
+            this.surrogate.Resolver = this.Resolver;
+            this.surrogate.Rows = this.Rows;
+            this.surrogate.Columns = this.Columns;
             return this.surrogate;
         }
 

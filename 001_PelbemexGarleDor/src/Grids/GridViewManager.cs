@@ -1,8 +1,10 @@
+using Pelbemex.GarleDor.Dialogs;
 using Pelbemex.GarleDor.Grids.Elements;
 using Pelbemex.GarleDor.Grids.Resolvers;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows.Input;
@@ -497,13 +499,25 @@ namespace Pelbemex.GarleDor.Grids
             catch (IndexOutOfRangeException) { }
         }
 
+        /// <summary>
+        /// The loaded session replaces this manager in the tile view.
+        /// </summary>
         public void OpenConfig()
         {
-            
+            CustomFileDialog dialog = new CustomFileDialog(CustomFileDialog.DialogType.Open, ".clxp");
+            if ((System.Windows.Application.Current.MainWindow as MainWindow).ShowDimDialog(dialog) == true)
+            {
+                // The dialog accepted this file, the name it holds with the ".clxp" extension.
+                (System.Windows.Application.Current.MainWindow as MainWindow).LoadPelbemexSaveObject(Path.ChangeExtension(Path.Combine(dialog.CurrentPath, dialog.CurrentFileName), ".clxp"));
+            }
         }
         public void SaveConfig()
         {
-
+            CustomFileDialog dialog = new CustomFileDialog(CustomFileDialog.DialogType.Save, ".clxp");
+            if ((System.Windows.Application.Current.MainWindow as MainWindow).ShowDimDialog(dialog) == true)
+            {
+                (System.Windows.Application.Current.MainWindow as MainWindow).SavePelbemexSaveObject(Path.ChangeExtension(Path.Combine(dialog.CurrentPath, dialog.CurrentFileName), ".clxp"));
+            }
         }
 
         // Elements

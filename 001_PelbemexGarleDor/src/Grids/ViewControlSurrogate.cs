@@ -2,6 +2,7 @@ using Pelbemex.GarleDor.Grids.Elements;
 using Pelbemex.GarleDor.Grids.Resolvers;
 using System;
 using System.Runtime.Serialization;
+using System.Windows.Media;
 
 namespace Pelbemex.GarleDor.Grids
 {
@@ -22,17 +23,17 @@ namespace Pelbemex.GarleDor.Grids
     public class ViewControlSurrogate : IDataContractSurrogate
     {
         /// <summary>
-        /// The members below that throw are never expected to be called by this save and load path.
-        /// Calling any of them throws NotImplementedException.
+        /// The schema members below are not used by this save and load path, so they add no custom
+        /// data.
         /// </summary>
         public object GetCustomDataToExport(Type clrType, Type dataContractType)
         {
-            throw new NotImplementedException();
+            return null;
         }
 
         public object GetCustomDataToExport(System.Reflection.MemberInfo memberInfo, Type dataContractType)
         {
-            throw new NotImplementedException();
+            return null;
         }
 
         public Type GetDataContractType(Type type)
@@ -62,6 +63,11 @@ namespace Pelbemex.GarleDor.Grids
             if (type == typeof(GridLayout))
             {
                 return typeof(GridLayoutSurrogate);
+            }
+
+            if (typeof(Brush).IsAssignableFrom(type))
+            {
+                return typeof(BrushSurrogate);
             }
 
             // Any type not listed keeps its own contract, so its instances are written as they
@@ -179,12 +185,15 @@ namespace Pelbemex.GarleDor.Grids
                 return gl;
 
             }
+            if (obj is BrushSurrogate)
+            {
+                return new BrushConverter().ConvertFromInvariantString((obj as BrushSurrogate).Colour);
+            }
             return obj;
         }
 
         public void GetKnownCustomDataTypes(System.Collections.ObjectModel.Collection<Type> customDataTypes)
         {
-            throw new NotImplementedException();
         }
 
         public object GetObjectToSerialize(object obj, Type targetType)
@@ -277,17 +286,21 @@ namespace Pelbemex.GarleDor.Grids
 
                 return s;
             } 
+            if (obj is Brush)
+            {
+                return new BrushSurrogate { Colour = new BrushConverter().ConvertToInvariantString(obj) };
+            }
                 return obj;
         }
 
         public Type GetReferencedTypeOnImport(string typeName, string typeNamespace, object customData)
         {
-            throw new NotImplementedException();
+            return null;
         }
 
         public System.CodeDom.CodeTypeDeclaration ProcessImportedType(System.CodeDom.CodeTypeDeclaration typeDeclaration, System.CodeDom.CodeCompileUnit compileUnit)
         {
-            throw new NotImplementedException();
+            return typeDeclaration;
         }
 
         

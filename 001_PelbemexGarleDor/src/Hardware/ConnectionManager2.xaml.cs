@@ -793,10 +793,10 @@ namespace Pelbemex.GarleDor.Hardware
         /// </summary>
         public void AddRemotePortInterface()
         {
-            // This uses a fixed local endpoint. The interface is added without cloning and
+            // This uses a fixed local net.tcp endpoint. The interface is added without cloning and
             // connected only after it has been added, and failures are only written to the
             // console.
-            RemoteInterfaceServiceClient client = new RemoteInterfaceServiceClient(new Uri("http://localhost:8733/basic"));
+            RemoteInterfaceServiceClient client = new RemoteInterfaceServiceClient(new Uri("net.tcp://localhost:8733/basic"));
             try { 
             PortInterface pInt = client.GetRemoteInterface();
                 AddPortInterface(pInt,false);
@@ -1093,7 +1093,7 @@ namespace Pelbemex.GarleDor.Hardware
         {
             // Shows statistics for the selected interface, whichever row was double-clicked.
             if(SelectedAddedPortInterface != null)
-            new PortStatsDialog(SelectedAddedPortInterface.Statistics, SelectedAddedPortInterface.Id + " " + SelectedAddedPortInterface.Name);
+            (Application.Current.MainWindow as MainWindow).ShowDimDialog(new PortStatsDialog(SelectedAddedPortInterface.Statistics, SelectedAddedPortInterface.Id + " " + SelectedAddedPortInterface.Name));
         }
 
         /// <summary>

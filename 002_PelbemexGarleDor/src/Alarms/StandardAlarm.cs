@@ -91,6 +91,16 @@ namespace Pelbemex.GarleDor.Alarms
         }
 
         /// <summary>
+        /// The data contract serializer runs no field initializer, so a loaded alarm starts with
+        /// none triggered.
+        /// </summary>
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            this.priority = -1;
+        }
+
+        /// <summary>
         /// Events are not serialized, so a loaded or cloned alarm subscribes again.
         /// </summary>
         [OnDeserialized]

@@ -584,6 +584,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
                 origin = collapsedOrigin;
             }
             
+            drawingContext.DrawRectangle(Colour, null, new Rect(RenderSize));
             List<SeriesRendererPacket> list = GenerateGraphs();
 
             FormattedText ft = GetFormattedText("Drag Sensors or Groups here.");

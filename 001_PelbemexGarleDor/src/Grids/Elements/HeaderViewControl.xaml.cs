@@ -240,7 +240,8 @@ namespace Pelbemex.GarleDor.Grids.Elements
         public ObservableCollection<Point> DataPoints { get; set; }
 
         /// <summary>
-        /// Reading this throws while there are no points.
+        /// Reading this throws while there are no points, or while the last point is NaN (a
+        /// group with no attached sensor).
         /// </summary>
         public double CurrentTemperature 
         { 
@@ -250,7 +251,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
                 else
                 {
                     double currentTemp = DataPoints.Last().Y;
-                    if (currentTemp == double.NaN)
+                    if (double.IsNaN(currentTemp))
                     {
                         throw new Exception("No valid data point available!");
                     }

@@ -76,6 +76,18 @@ namespace Pelbemex.GarleDor.Grids.Elements
         private double resX = 10;
         private double resY = 10;
 
+        /// <summary>
+        /// The DataContractSerializer runs no initializers, so a loaded renderer is given the
+        /// values above here.
+        /// </summary>
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            this.first = true;
+            this.resX = 10;
+            this.resY = 10;
+        }
+
         /// <summary>  
         /// Constructor
         /// </summary>

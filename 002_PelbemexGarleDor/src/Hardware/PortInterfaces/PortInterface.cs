@@ -284,10 +284,21 @@ namespace Pelbemex.GarleDor.Hardware.PortInterfaces
             {
                 return;
             }
-            foreach (BaseProperty p in properties)
+            foreach (BaseProperty p in properties.Select(x => Source(sensor, x)).Distinct().ToList())
             {
                 this.ReadProperty(sensor, p);
             }
+        }
+
+        /// <summary>
+        /// A property linked into a StatusProperty lives in the status register's bits, so it
+        /// is read through that StatusProperty, as it is written.
+        /// </summary>
+        private static BaseProperty Source(Sensor sensor, BaseProperty property)
+        {
+            StatusProperty status = sensor.Capabilities.SelectMany(c => c.Properties).OfType<StatusProperty>()
+                .FirstOrDefault(sp => sp.Items != null && sp.Items.Any(i => i.LinkedProp == property));
+            return status ?? property;
         }
 
         private void Cycle()
@@ -319,7 +330,7 @@ namespace Pelbemex.GarleDor.Hardware.PortInterfaces
             {
                 if (answered && alarm.RefProperty != null && alarm.RefProperty != sensor.Temperature)
                 {
-                    answered = this.ReadProperty(sensor, alarm.RefProperty);
+                    answered = this.ReadProperty(sensor, Source(sensor, alarm.RefProperty));
                 }
             }
             if (sensor.IsAttached != answered)
@@ -495,6 +506,17 @@ namespace Pelbemex.GarleDor.Hardware.PortInterfaces
                 case TypeCode.UInt32: return (uint)raw;
                 default: return Convert.ChangeType(raw, storageType);
             }
+        }
+
+        /// <summary>
+        /// The DataContractSerializer runs no initializers, and a profile may leave these out.
+        /// </summary>
+        [OnDeserializing]
+        private void OnDeserializing(StreamingContext context)
+        {
+            this.Timeout = 500;
+            this.Filters = new Dictionary<string, string>();
+            this.Sensors = new ObservableCollection<Sensor>();
         }
 
         public void RaisePropertyChanged(string propName)

@@ -105,7 +105,7 @@ namespace Pelbemex.GarleDor.Hardware.Sensors.Properties
 			this.FlagOptions = flagOptions;
 		}
 
-		public override object StorageValue
+		public override dynamic StorageValue
 		{
 			get
 			{

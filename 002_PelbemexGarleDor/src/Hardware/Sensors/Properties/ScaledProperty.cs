@@ -61,9 +61,9 @@ namespace Pelbemex.GarleDor.Hardware.Sensors.Properties
 
 		private T scaleOut(dynamic val)
 		{
-			// The result is cast to T, so the raw value keeps the storage type T while Value stays
-			// float.
-			return (T)(val * Scale + Offset);
+			// The result is rounded and cast to T, so the raw value keeps the storage type T while
+			// Value stays float.
+			return (T)Math.Round(val * Scale + Offset);
 		}
 	}
 }

@@ -37,6 +37,7 @@ namespace Pelbemex.GarleDor
             // take this window as its Owner once the window's handle exists.
             new WindowInteropHelper(this).EnsureHandle();
             InitializeComponent();
+            this.RestoreLastSession();
 
             if (Settings.Default.RunFullscreen)
             {
@@ -361,12 +362,10 @@ namespace Pelbemex.GarleDor
         }
 
         /// <summary>
-        /// Raised at the end of InitializeComponent, once tw and cm2 exist: the last session is
-        /// restored here.
+        /// Restores the last session, once tw and cm2 exist.
         /// </summary>
-        protected override void OnInitialized(EventArgs e)
+        private void RestoreLastSession()
         {
-            base.OnInitialized(e);
             string lastSession = System.IO.Path.Combine(PelbemexPath, "lastsession.clxp");
             if (System.IO.File.Exists(lastSession))
             {

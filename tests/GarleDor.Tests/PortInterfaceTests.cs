@@ -181,7 +181,10 @@ namespace GarleDor.Tests
             return s;
         }
 
-        private static T Clone<T>(T source)
+        /// <summary>
+        /// Copies as ConnectionManager2.Clone does.
+        /// </summary>
+        internal static T Clone<T>(T source)
         {
             var formatter = new BinaryFormatter();
             using (var stream = new MemoryStream())

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml;
 using Xunit;
 
@@ -38,16 +37,6 @@ namespace GarleDor.Tests
             return Load<Sensor>("PT100 sensor.clxs", new DataContractSerializer(typeof(Sensor)));
         }
 
-        private static T Clone<T>(T source)
-        {
-            var formatter = new BinaryFormatter();
-            using (var stream = new MemoryStream())
-            {
-                formatter.Serialize(stream, source);
-                stream.Seek(0, SeekOrigin.Begin);
-                return (T)formatter.Deserialize(stream);
-            }
-        }
 
         [Fact]
         public void ShippedProfilesLoadAndAnAlarmWatchesTheSensorsOwnProperty()
@@ -69,9 +58,9 @@ namespace GarleDor.Tests
         [Fact]
         public void LoadedSensorAndInterfaceSurviveACloneAndTheClonesAlarmStillWatches()
         {
-            PortInterface pi = Clone(LoadInterface());
+            PortInterface pi = PortInterfaceTests.Clone(LoadInterface());
             Sensor template = LoadSensor();
-            Sensor s = Clone(template);
+            Sensor s = PortInterfaceTests.Clone(template);
 
             Assert.Equal("RTU bus", pi.Name);
             s.Capabilities[0].Properties[2].StorageValue = (ushort)1;

@@ -294,7 +294,7 @@ namespace Pelbemex.GarleDor.Grids
             GridViews = new ObservableCollection<GridView>();
 
             GridViews.CollectionChanged += GridViews_CollectionChanged;
-            SensorGroupManager.SensorGroups.CollectionChanged += SensorGroups_CollectionChanged;
+            this.SGMS = new SensorGroupManagerSurrogate();
 
             // No views exist yet, so these setters only store the values.
             this.Width = w;

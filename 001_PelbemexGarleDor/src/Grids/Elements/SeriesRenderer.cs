@@ -105,7 +105,10 @@ namespace Pelbemex.GarleDor.Grids.Elements
             {
                 foreach (Point p in e.NewItems)
                 {
-                    RenderSet.Add(p);
+                    lock (RenderSet)
+                    {
+                        RenderSet.Add(p);
+                    }
                 }
             }
         }

@@ -1,8 +1,8 @@
 using Pelbemex.GarleDor.Hardware.DataFraming;
+using Pelbemex.GarleDor.Hardware.PortInterfaces;
 using Pelbemex.GarleDor.Hardware.Ports;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
@@ -160,11 +160,9 @@ namespace Pelbemex.GarleDor.TcpServer
                 NetworkStream s = client.GetStream();
                 while (true)
                 {
-                    byte[] header = TcpPort.ReadExactly(s, ModbusTcpFraming.HeaderLength - 1);
-                    byte[] rest = TcpPort.ReadExactly(s, (header[4] << 8) | header[5]);
                     byte unit;
                     ushort transactionId;
-                    byte[] pdu = tcpFraming.Unframe(header.Concat(rest).ToArray(), out unit, out transactionId);
+                    byte[] pdu = tcpFraming.Unframe(TcpPort.ReadFrame(s), out unit, out transactionId);
                     if (pdu == null)
                     {
                         continue;
@@ -203,30 +201,13 @@ namespace Pelbemex.GarleDor.TcpServer
             IPort p = bridge.Port;
             byte address = (byte)bridge.Sensor.SlaveAddress;
             byte[] frame = null;
-            AutoResetEvent received = new AutoResetEvent(false);
-            EventHandler<FrameReceivedArgs> handler = (sender, e) =>
+            try
             {
-                frame = e.Frame;
-                received.Set();
-            };
-            lock (p)
+                frame = PortInterface.Exchange(p, rtuFraming.Frame(address, pdu, 0), DeviceTimeout);
+            }
+            catch (Exception e)
             {
-                p.IsBusy = true;
-                p.FrameReceived += handler;
-                try
-                {
-                    p.TransmitBytes(rtuFraming.Frame(address, pdu, 0), DeviceTimeout);
-                    received.WaitOne(DeviceTimeout);
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine("Couldn't send to " + p.Name + ": " + e.Message);
-                }
-                finally
-                {
-                    p.FrameReceived -= handler;
-                    p.IsBusy = false;
-                }
+                Console.WriteLine("Couldn't send to " + p.Name + ": " + e.Message);
             }
             byte replyAddress;
             ushort ignored;

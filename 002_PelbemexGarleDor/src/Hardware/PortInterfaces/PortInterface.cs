@@ -40,10 +40,6 @@ namespace Pelbemex.GarleDor.Hardware.PortInterfaces
         [NonSerialized]
         private volatile bool running;
         [NonSerialized]
-        private byte[] reply;
-        [NonSerialized]
-        private AutoResetEvent replyReceived;
-        [NonSerialized]
         private ushort transactionId;
 
         [field: NonSerialized]
@@ -415,62 +411,71 @@ namespace Pelbemex.GarleDor.Hardware.PortInterfaces
         }
 
         /// <summary>
-        /// Sends one request and waits for its reply. Interfaces that share the port take turns.
-        /// Returns null on a timeout, a bad frame or an exception reply.
+        /// Sends one request and waits for its reply. Returns null on a timeout, a bad frame or an
+        /// exception reply.
         /// </summary>
         private ushort[] Transact(Sensor sensor, Request request)
         {
-            IPort p = this.Port;
-            lock (p)
+            try
             {
-                p.IsBusy = true;
-                if (this.replyReceived == null)
+                byte address = (byte)sensor.SlaveAddress;
+                ushort sent = ++this.transactionId;
+                this.Statistics.CountRequest();
+                byte[] reply = Exchange(this.Port, this.Framing.Frame(address, request.ToPdu(), sent), this.Timeout);
+                if (reply == null)
                 {
-                    this.replyReceived = new AutoResetEvent(false);
+                    this.Statistics.CountTimeout();
+                    return null;
                 }
-                this.replyReceived.Reset();
-                this.reply = null;
-                p.FrameReceived += this.Port_FrameReceived;
-                try
-                {
-                    byte address = (byte)sensor.SlaveAddress;
-                    ushort sent = ++this.transactionId;
-                    this.Statistics.CountRequest();
-                    p.TransmitBytes(this.Framing.Frame(address, request.ToPdu(), sent), this.Timeout);
-                    if (!this.replyReceived.WaitOne(this.Timeout))
-                    {
-                        this.Statistics.CountTimeout();
-                        return null;
-                    }
-                    byte unit;
-                    ushort received;
-                    byte[] pdu = this.Framing.Unframe(this.reply, out unit, out received);
-                    ushort[] values = pdu == null || unit != address || (this.Framing is ModbusTcpFraming && received != sent) ? null : request.ParseReply(pdu);
-                    if (values == null)
-                    {
-                        this.Statistics.CountError();
-                        return null;
-                    }
-                    this.Statistics.CountReply();
-                    return values;
-                }
-                catch (Exception)
+                byte unit;
+                ushort received;
+                byte[] pdu = this.Framing.Unframe(reply, out unit, out received);
+                ushort[] values = pdu == null || unit != address || (this.Framing is ModbusTcpFraming && received != sent) ? null : request.ParseReply(pdu);
+                if (values == null)
                 {
                     this.Statistics.CountError();
                     return null;
                 }
-                finally
-                {
-                    p.FrameReceived -= this.Port_FrameReceived;
-                    p.IsBusy = false;
-                }
+                this.Statistics.CountReply();
+                return values;
+            }
+            catch (Exception)
+            {
+                this.Statistics.CountError();
+                return null;
             }
         }
 
-        private void Port_FrameReceived(object sender, FrameReceivedArgs e)
+        /// <summary>
+        /// Sends a frame on a port and returns the frame that answers it, or null when none comes
+        /// in time. Everyone who shares the port (interfaces, the Modbus TCP server) takes turns.
+        /// </summary>
+        public static byte[] Exchange(IPort port, byte[] frame, int timeout)
         {
-            this.reply = e.Frame;
-            this.replyReceived.Set();
+            byte[] reply = null;
+            using (ManualResetEvent received = new ManualResetEvent(false))
+            {
+                EventHandler<FrameReceivedArgs> handler = (sender, e) =>
+                {
+                    reply = e.Frame;
+                    received.Set();
+                };
+                lock (port)
+                {
+                    port.IsBusy = true;
+                    port.FrameReceived += handler;
+                    try
+                    {
+                        port.TransmitBytes(frame, timeout);
+                        return received.WaitOne(timeout) ? reply : null;
+                    }
+                    finally
+                    {
+                        port.FrameReceived -= handler;
+                        port.IsBusy = false;
+                    }
+                }
+            }
         }
 
         /// <summary>

@@ -99,19 +99,26 @@ namespace Pelbemex.GarleDor.Hardware.Ports
             {
                 while (true)
                 {
-                    byte[] header = ReadExactly(s, ModbusTcpFraming.HeaderLength - 1);
-                    int length = (header[4] << 8) | header[5];
-                    byte[] rest = ReadExactly(s, length);
-                    byte[] frame = new byte[header.Length + rest.Length];
-                    Array.Copy(header, frame, header.Length);
-                    Array.Copy(rest, 0, frame, header.Length, rest.Length);
-                    this.FrameReceived?.Invoke(this, new FrameReceivedArgs(frame));
+                    this.FrameReceived?.Invoke(this, new FrameReceivedArgs(ReadFrame(s)));
                 }
             }
             catch (Exception)
             {
                 // The connection was closed.
             }
+        }
+
+        /// <summary>
+        /// Reads one Modbus TCP frame, the MBAP header's length telling where it ends.
+        /// </summary>
+        public static byte[] ReadFrame(Stream s)
+        {
+            byte[] header = ReadExactly(s, ModbusTcpFraming.HeaderLength - 1);
+            byte[] rest = ReadExactly(s, (header[4] << 8) | header[5]);
+            byte[] frame = new byte[header.Length + rest.Length];
+            Array.Copy(header, frame, header.Length);
+            Array.Copy(rest, 0, frame, header.Length, rest.Length);
+            return frame;
         }
 
         /// <summary>

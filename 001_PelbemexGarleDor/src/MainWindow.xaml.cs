@@ -391,6 +391,8 @@ namespace Pelbemex.GarleDor
         private void Window_Closed(object sender, EventArgs e)
         {
             Settings.Default.Save();
+            System.IO.Directory.CreateDirectory(PelbemexPath);
+            this.SavePelbemexSaveObject(System.IO.Path.Combine(PelbemexPath, "lastsession.clxp"));
         }
 
         private void SettingsButton_Click(object sender, RoutedEventArgs e)

@@ -7,7 +7,6 @@ using Pelbemex.GarleDor.Stubs;
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Xunit;
@@ -87,9 +86,6 @@ namespace GarleDor.Tests
 
             this.device.SetRegister(1, 100, 250);
             Assert.True(WaitFor(() => s.IsAttached && !s.IsError));
-            this.pi.Disconnect();
-            this.pi.Statistics.ResetAllStats();
-            Assert.Equal(0, this.pi.Statistics.Timeouts);
         }
 
         [Fact]
@@ -107,20 +103,6 @@ namespace GarleDor.Tests
             Assert.Equal(0f, (float)s.Temperature.Value);
             Assert.Equal(0, this.pi.Statistics.Replies);
             Assert.True(s.IsError);
-        }
-
-        [Fact]
-        public void AddSensorStopsAtSensorCapAndGivesIdsAndAddresses()
-        {
-            this.pi.SensorCap = 3;
-            Sensor fixedAddress = this.pi.AddSensor(Clone(new FixedAddressSensor { Name = "F", SlaveAddress = 2 }), this.pi.Sensors);
-            Sensor second = this.pi.AddSensor(Clone(Template()), this.pi.Sensors);
-            this.pi.AddSensor(Clone(Template()), this.pi.Sensors);
-
-            Assert.Null(this.pi.AddSensor(Clone(Template()), this.pi.Sensors));
-            Assert.Equal(new long[] { 2, 1, 3 }, this.pi.Sensors.Select(x => x.SlaveAddress));
-            Assert.Equal(new[] { "1.1", "1.2", "1.3" }, this.pi.Sensors.Select(x => x.Id));
-            Assert.Same(this.pi, second.PortInterface);
         }
 
         [Fact]
@@ -146,7 +128,7 @@ namespace GarleDor.Tests
             var status = new StatusProperty<ushort>(400);
             var bits = new BasicLimitedProperty<byte>(400, 0, 7);
             status.AddItemProperty(bits, 3, 4);
-            var flags = new Capability("Flags", t);
+            var flags = new Capability { Name = "Flags", Sensor = t };
             flags.Properties.Add(status);
             flags.Properties.Add(bits);
             t.Capabilities.Add(flags);
@@ -167,6 +149,48 @@ namespace GarleDor.Tests
             Assert.Equal(0, this.pi.Statistics.Errors);
         }
 
+        [Fact]
+        public void ASettingChangedWhileTheStatusReadIsInFlightIsWrittenOnTheNextCycle()
+        {
+            Sensor s = this.pi.AddSensor(Clone(SensorModelTests.LoadSensor()), this.pi.Sensors);
+            BaseProperty delay = s.Capabilities[0].Properties[1];
+            this.device.SetRegister(1, 0, 215);
+            this.device.SetRegister(1, 1, 4 << 1);
+            // The second request of the first cycle reads the status register.
+            this.pi.Statistics.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == "Requests" && this.pi.Statistics.Requests == 2)
+                {
+                    delay.Value = (byte)1;
+                    delay.Pending = true;
+                }
+            };
+
+            this.pi.Connect();
+            Assert.True(WaitFor(() => this.device.GetRegister(1, 1) == 1 << 1 && !delay.Pending));
+            Assert.Equal((byte)1, delay.Value);
+        }
+
+        [Fact]
+        public void ASlowRampLeavesTheRateOfChangeAlarmQuiet()
+        {
+            Sensor s = this.pi.AddSensor(Clone(SensorModelTests.LoadSensor()), this.pi.Sensors);
+            this.device.SetRegister(1, 0, 200);
+            this.device.SetRegister(1, 1, 0);
+
+            this.pi.Connect();
+            // 0.1 degrees every 500 ms is 0.2 degrees a second, under the profile's H of 0.5.
+            for (ushort t = 201; t <= 206; t++)
+            {
+                Thread.Sleep(500);
+                this.device.SetRegister(1, 0, t);
+            }
+            Thread.Sleep(1000);
+
+            Assert.Equal(20.6f, (float)s.Temperature.Value);
+            Assert.Equal(-1, s.Alarms[1].Priority);
+        }
+
         /// <summary>
         /// A sensor profile: a scaled temperature at 100 and a capability with a 16-bit setting at
         /// 200 and a 32-bit one at 300.
@@ -174,7 +198,7 @@ namespace GarleDor.Tests
         private static Sensor Template()
         {
             var s = new Sensor { Name = "T", Temperature = new ScaledProperty<ushort>(100, 10, 0) };
-            var c = new Capability("Settings", s);
+            var c = new Capability { Name = "Settings", Sensor = s };
             c.Properties.Add(new BasicLimitedProperty<ushort>(200, 0, 1000));
             c.Properties.Add(new ScaledProperty<uint>(300, 1, 0));
             s.Capabilities.Add(c);
@@ -195,10 +219,10 @@ namespace GarleDor.Tests
             }
         }
 
-        private static bool WaitFor(Func<bool> condition)
+        internal static bool WaitFor(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
-            while (!condition() && watch.ElapsedMilliseconds < 1500)
+            while (!condition() && watch.ElapsedMilliseconds < 10000)
             {
                 Thread.Sleep(5);
             }

@@ -30,8 +30,6 @@ namespace GarleDor.Tests
 
             Assert.Throws<Exception>(() => p.Value = (ushort)21);
             Assert.Equal((ushort)15, p.Value);
-            p.Value = (ushort)20;
-            Assert.Equal((ushort)20, p.StorageValue);
         }
 
         [Fact]

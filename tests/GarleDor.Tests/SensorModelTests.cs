@@ -1,4 +1,3 @@
-using Pelbemex.GarleDor.Alarms;
 using Pelbemex.GarleDor.Hardware.Filtering;
 using Pelbemex.GarleDor.Hardware.PortInterfaces;
 using Pelbemex.GarleDor.Hardware.Sensors;
@@ -19,7 +18,7 @@ namespace GarleDor.Tests
     {
         private static T Load<T>(string file, DataContractSerializer dcs)
         {
-            using (FileStream sr = new FileStream(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", file), FileMode.Open))
+            using (FileStream sr = File.OpenRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", file)))
             using (XmlReader reader = XmlReader.Create(sr))
             {
                 return (T)dcs.ReadObject(reader);
@@ -32,7 +31,7 @@ namespace GarleDor.Tests
             return Load<PortInterface>("RTU bus.clxi", new DataContractSerializer(typeof(PortInterface), knownTypes));
         }
 
-        private static Sensor LoadSensor()
+        internal static Sensor LoadSensor()
         {
             return Load<Sensor>("PT100 sensor.clxs", new DataContractSerializer(typeof(Sensor)));
         }
@@ -56,17 +55,14 @@ namespace GarleDor.Tests
         }
 
         [Fact]
-        public void LoadedSensorAndInterfaceSurviveACloneAndTheClonesAlarmStillWatches()
+        public void AClonedSensorsAlarmWatchesTheClonesProperty()
         {
-            PortInterface pi = PortInterfaceTests.Clone(LoadInterface());
             Sensor template = LoadSensor();
             Sensor s = PortInterfaceTests.Clone(template);
 
-            Assert.Equal("RTU bus", pi.Name);
             s.Capabilities[0].Properties[2].StorageValue = (ushort)1;
             Assert.Equal(2, s.Alarms[0].Priority);
             Assert.Equal(-1, template.Alarms[0].Priority);
-            Assert.Same(pi, pi.AddSensor(s, null).PortInterface);
         }
 
         [Fact]

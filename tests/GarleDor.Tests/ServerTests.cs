@@ -1,6 +1,7 @@
 using Pelbemex.GarleDor;
 using Pelbemex.GarleDor.Alarms;
 using Pelbemex.GarleDor.Hardware.PortInterfaces;
+using Pelbemex.GarleDor.Hardware.Ports;
 using Pelbemex.GarleDor.Hardware.Sensors;
 using Pelbemex.GarleDor.Hardware.Sensors.Capabilities;
 using Pelbemex.GarleDor.Hardware.Sensors.Properties;
@@ -24,7 +25,7 @@ namespace GarleDor.Tests
         public ServerTests()
         {
             this.device.SetRegister(5, 0x10, 215);
-            Capability settings = new Capability("Settings", this.sensor);
+            Capability settings = new Capability { Name = "Settings", Sensor = this.sensor };
             settings.Properties.Add(this.sensor.Temperature);
             this.sensor.Capabilities.Add(settings);
             this.sensor.Alarms.Add(new SoftAlarm(90, 80, 10, 0) { RefProperty = this.sensor.Temperature });
@@ -66,7 +67,7 @@ namespace GarleDor.Tests
         }
 
         [Fact]
-        public void TheServiceGivesTheServersInterfaceAndConnectingItBringsTheTemperature()
+        public void TheServiceGivesTheServersInterfaceAndItsSensorFollowsTheDevice()
         {
             TcpClientPortInterface pi = null;
             try
@@ -83,9 +84,12 @@ namespace GarleDor.Tests
 
                 pi.RegisterConnectRequest(remote);
                 pi.Connect();
-                Assert.True(WaitFor(() => remote.IsAttached), "no reading came through the server");
+                Assert.True(PortInterfaceTests.WaitFor(() => remote.IsAttached), "no reading came through the server");
                 Assert.Equal(21.5f, (float)remote.Temperature.Value);
                 Assert.Same(remote.Temperature, remote.Alarms[0].RefProperty);
+                this.device.SetRegister(5, 0x10, 317);
+                Assert.True(PortInterfaceTests.WaitFor(() => (float)remote.Temperature.Value == 31.7f), "the second reading did not come");
+                Assert.Equal(0, pi.Statistics.Timeouts);
             }
             finally
             {
@@ -157,23 +161,8 @@ namespace GarleDor.Tests
                 NetworkStream s = client.GetStream();
                 s.ReadTimeout = 5000;
                 s.Write(request, 0, request.Length);
-                byte[] header = Pelbemex.GarleDor.Hardware.Ports.TcpPort.ReadExactly(s, 6);
-                byte[] rest = Pelbemex.GarleDor.Hardware.Ports.TcpPort.ReadExactly(s, header[5]);
-                byte[] reply = new byte[6 + rest.Length];
-                header.CopyTo(reply, 0);
-                rest.CopyTo(reply, 6);
-                return reply;
+                return TcpPort.ReadFrame(s);
             }
-        }
-
-        private static bool WaitFor(Func<bool> condition)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition() && watch.ElapsedMilliseconds < 10000)
-            {
-                Thread.Sleep(20);
-            }
-            return condition();
         }
     }
 }

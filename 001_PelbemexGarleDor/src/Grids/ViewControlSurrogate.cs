@@ -23,17 +23,17 @@ namespace Pelbemex.GarleDor.Grids
     public class ViewControlSurrogate : IDataContractSurrogate
     {
         /// <summary>
-        /// The schema members below are not used by this save and load path, so they add no custom
-        /// data.
+        /// The members below that throw are never expected to be called by this save and load path.
+        /// Calling any of them throws NotImplementedException.
         /// </summary>
         public object GetCustomDataToExport(Type clrType, Type dataContractType)
         {
-            return null;
+            throw new NotImplementedException();
         }
 
         public object GetCustomDataToExport(System.Reflection.MemberInfo memberInfo, Type dataContractType)
         {
-            return null;
+            throw new NotImplementedException();
         }
 
         public Type GetDataContractType(Type type)
@@ -194,6 +194,7 @@ namespace Pelbemex.GarleDor.Grids
 
         public void GetKnownCustomDataTypes(System.Collections.ObjectModel.Collection<Type> customDataTypes)
         {
+            throw new NotImplementedException();
         }
 
         public object GetObjectToSerialize(object obj, Type targetType)
@@ -295,12 +296,12 @@ namespace Pelbemex.GarleDor.Grids
 
         public Type GetReferencedTypeOnImport(string typeName, string typeNamespace, object customData)
         {
-            return null;
+            throw new NotImplementedException();
         }
 
         public System.CodeDom.CodeTypeDeclaration ProcessImportedType(System.CodeDom.CodeTypeDeclaration typeDeclaration, System.CodeDom.CodeCompileUnit compileUnit)
         {
-            return typeDeclaration;
+            throw new NotImplementedException();
         }
 
         

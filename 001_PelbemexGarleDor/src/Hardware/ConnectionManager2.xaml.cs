@@ -1087,6 +1087,12 @@ namespace Pelbemex.GarleDor.Hardware
             // A port change runs the same toggle as the Connect button, acting on
             // SelectedAddedPortInterface.
             ConnectPortCommand.Execute(null);
+            // The binding has already set the new port; the old one is closed once unused.
+            foreach (IPort old in e.RemovedItems.OfType<IPort>())
+            {
+                if (FindConnectedPortInterfaces(old).Count == 0)
+                    old.Disconnect();
+            }
         }
 
         private void ContentControl_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)

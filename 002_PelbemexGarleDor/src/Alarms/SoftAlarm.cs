@@ -10,10 +10,6 @@ namespace Pelbemex.GarleDor.Alarms
     [DataContractAttribute(Namespace = "http://www.vendor.example/Pelbemex.GarleDor.Alarms")]
     public class SoftAlarm : StandardAlarm
     {
-        public SoftAlarm()
-        {
-        }
-
         public SoftAlarm(float hh, float h, float l, float ll)
         {
             this.HH = hh;

@@ -20,10 +20,6 @@ namespace Pelbemex.GarleDor.Alarms
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public StandardAlarm()
-        {
-        }
-
         [DataMember]
         public string Name { get; set; }
 

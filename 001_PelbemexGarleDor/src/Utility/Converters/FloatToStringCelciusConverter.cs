@@ -26,7 +26,7 @@ namespace Pelbemex.GarleDor.Utility.Converters
             set
             {
                 currentUnits = value;
-                TemperatureUnitsChanged?.Invoke(null, new TemperatureUnitsChangedEventArgs(value));
+                TemperatureUnitsChanged?.Invoke(null, new TemperatureUnitsChangedEventArgs());
             }
         }
 

@@ -3,12 +3,12 @@ using Pelbemex.GarleDor.Hardware.DataFraming.Requests;
 using Pelbemex.GarleDor.Hardware.Filtering;
 using Pelbemex.GarleDor.Hardware.Ports;
 using Pelbemex.GarleDor.Hardware.Sensors;
-using Pelbemex.GarleDor.Hardware.Sensors.Capabilities;
 using Pelbemex.GarleDor.Hardware.Sensors.Properties;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Runtime.Serialization;
@@ -203,16 +203,11 @@ namespace Pelbemex.GarleDor.Hardware.PortInterfaces
         }
 
         /// <summary>
-        /// Adds a sensor while there is room under SensorCap, giving it its Id and, unless its
-        /// address is fixed, the lowest free address from 1. Returns null when the interface is
-        /// full. sensors is the list that shows this interface's sensors.
+        /// Adds a sensor, giving it its Id and, unless its address is fixed, the lowest free
+        /// address from 1. sensors is the list that shows this interface's sensors.
         /// </summary>
         public Sensor AddSensor(Sensor sensor, ObservableCollection<Sensor> sensors)
         {
-            if (this.Sensors.Count >= this.SensorCap)
-            {
-                return null;
-            }
             if (!(sensor is FixedAddressSensor))
             {
                 long address = 1;
@@ -282,7 +277,7 @@ namespace Pelbemex.GarleDor.Hardware.PortInterfaces
             }
             foreach (BaseProperty p in properties.Select(x => Source(sensor, x)).Distinct().ToList())
             {
-                this.ReadProperty(sensor, p);
+                this.ReadProperty(sensor, p, false);
             }
         }
 
@@ -301,6 +296,7 @@ namespace Pelbemex.GarleDor.Hardware.PortInterfaces
         {
             while (this.running)
             {
+                Stopwatch watch = Stopwatch.StartNew();
                 List<Sensor> sensors;
                 lock (this.RegisteredSensors)
                 {
@@ -314,19 +310,22 @@ namespace Pelbemex.GarleDor.Hardware.PortInterfaces
                     }
                     this.Poll(s);
                 }
-                Thread.Sleep(sensors.Count == 0 ? 100 : 10);
+                while (this.running && watch.ElapsedMilliseconds < 1000)
+                {
+                    Thread.Sleep(10);
+                }
             }
         }
 
         private void Poll(Sensor sensor)
         {
             this.WritePending(sensor);
-            bool answered = sensor.Temperature == null || this.ReadProperty(sensor, sensor.Temperature);
+            bool answered = sensor.Temperature == null || this.ReadProperty(sensor, sensor.Temperature, true);
             foreach (var alarm in sensor.Alarms)
             {
                 if (answered && alarm.RefProperty != null && alarm.RefProperty != sensor.Temperature)
                 {
-                    answered = this.ReadProperty(sensor, Source(sensor, alarm.RefProperty));
+                    answered = this.ReadProperty(sensor, Source(sensor, alarm.RefProperty), true);
                 }
             }
             if (sensor.IsAttached != answered)
@@ -360,20 +359,32 @@ namespace Pelbemex.GarleDor.Hardware.PortInterfaces
                 {
                     continue;
                 }
-                StatusProperty status = p as StatusProperty;
-                bool pending = p.Pending || (status != null && status.Items != null && status.Items.Any(i => i.LinkedProp.Pending));
-                if (pending && this.WriteProperty(sensor, p))
+                // Cleared first, so an edit made while the write is in flight stays Pending.
+                if (IsPending(p))
                 {
                     p.Pending = false;
+                    if (!this.WriteProperty(sensor, p))
+                    {
+                        p.Pending = true;
+                    }
                 }
             }
         }
 
-        private bool ReadProperty(Sensor sensor, BaseProperty property)
+        private static bool IsPending(BaseProperty p)
+        {
+            StatusProperty status = p as StatusProperty;
+            return p.Pending || (status != null && status.Items != null && status.Items.Any(i => i.LinkedProp.Pending));
+        }
+
+        /// <summary>
+        /// With keepPending, a reply is not taken over an edit made while the read was in flight.
+        /// </summary>
+        private bool ReadProperty(Sensor sensor, BaseProperty property, bool keepPending)
         {
             Type storageType = StorageType(property);
             ushort count = RegisterCount(storageType);
-            ushort[] registers = this.Transact(sensor, Request.Read((ushort)sensor.GetRegister(property), count));
+            ushort[] registers = this.Transact(sensor, Request.Read((ushort)property.Id, count));
             if (registers == null)
             {
                 return false;
@@ -382,6 +393,10 @@ namespace Pelbemex.GarleDor.Hardware.PortInterfaces
             foreach (ushort r in registers)
             {
                 raw = (raw << 16) | r;
+            }
+            if (keepPending && IsPending(property))
+            {
+                return true;
             }
             try
             {
@@ -407,7 +422,7 @@ namespace Pelbemex.GarleDor.Hardware.PortInterfaces
                 values[i] = (ushort)(raw & 0xFFFF);
                 raw >>= 16;
             }
-            return this.Transact(sensor, Request.Write((ushort)sensor.GetRegister(property), values)) != null;
+            return this.Transact(sensor, Request.Write((ushort)property.Id, values)) != null;
         }
 
         /// <summary>
@@ -449,31 +464,30 @@ namespace Pelbemex.GarleDor.Hardware.PortInterfaces
         /// <summary>
         /// Sends a frame on a port and returns the frame that answers it, or null when none comes
         /// in time. Everyone who shares the port (interfaces, the Modbus TCP server) takes turns.
+        /// The event is not disposed, because a late reply may still reach the handler.
         /// </summary>
         public static byte[] Exchange(IPort port, byte[] frame, int timeout)
         {
             byte[] reply = null;
-            using (ManualResetEvent received = new ManualResetEvent(false))
+            ManualResetEvent received = new ManualResetEvent(false);
+            EventHandler<FrameReceivedArgs> handler = (sender, e) =>
             {
-                EventHandler<FrameReceivedArgs> handler = (sender, e) =>
+                reply = e.Frame;
+                received.Set();
+            };
+            lock (port)
+            {
+                port.IsBusy = true;
+                port.FrameReceived += handler;
+                try
                 {
-                    reply = e.Frame;
-                    received.Set();
-                };
-                lock (port)
+                    port.TransmitBytes(frame, timeout);
+                    return received.WaitOne(timeout) ? reply : null;
+                }
+                finally
                 {
-                    port.IsBusy = true;
-                    port.FrameReceived += handler;
-                    try
-                    {
-                        port.TransmitBytes(frame, timeout);
-                        return received.WaitOne(timeout) ? reply : null;
-                    }
-                    finally
-                    {
-                        port.FrameReceived -= handler;
-                        port.IsBusy = false;
-                    }
+                    port.FrameReceived -= handler;
+                    port.IsBusy = false;
                 }
             }
         }

@@ -99,7 +99,9 @@ namespace Pelbemex.GarleDor.Hardware.Ports
             {
                 while (true)
                 {
-                    this.FrameReceived?.Invoke(this, new FrameReceivedArgs(ReadFrame(s)));
+                    // Read first: a frame goes to the handlers attached when it arrives.
+                    byte[] frame = ReadFrame(s);
+                    this.FrameReceived?.Invoke(this, new FrameReceivedArgs(frame));
                 }
             }
             catch (Exception)

@@ -27,10 +27,6 @@ namespace Pelbemex.GarleDor.Hardware.Sensors
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public Sensor()
-        {
-        }
-
         [DataMember]
         public string Name { get; set; }
 
@@ -91,14 +87,6 @@ namespace Pelbemex.GarleDor.Hardware.Sensors
         {
             get { return this.portInterface; }
             set { this.portInterface = value; }
-        }
-
-        /// <summary>
-        /// The register of a property on the device.
-        /// </summary>
-        public virtual long GetRegister(BaseProperty property)
-        {
-            return property.Id;
         }
 
         /// <summary>

@@ -1,5 +1,3 @@
-using System;
-
 namespace Pelbemex.GarleDor.Hardware.DataFraming.Requests
 {
     /// <summary>

@@ -12,16 +12,6 @@ namespace Pelbemex.GarleDor.Hardware.Sensors.Capabilities
     [DataContract(Namespace = "http://www.pelbemex.example/Pelbemex.GarleDor.Hardware.Sensors.Capabilities", IsReference = true)]
     public class Capability
     {
-        public Capability()
-        {
-        }
-
-        public Capability(string name, Sensor sensor)
-        {
-            this.Name = name;
-            this.Sensor = sensor;
-        }
-
         [DataMember]
         public string Name { get; set; }
 

@@ -10,10 +10,6 @@ namespace Pelbemex.GarleDor.Hardware.Sensors.Properties
     [DataContract(Namespace = "http://www.pelbemex.example/Pelbemex.GarleDor.Hardware.Sensors.Properties")]
     public class BasicLimitedProperty<T> : LimitedProperty<T>
     {
-        public BasicLimitedProperty()
-        {
-        }
-
         public BasicLimitedProperty(long id, T min, T max)
             : base(id)
         {

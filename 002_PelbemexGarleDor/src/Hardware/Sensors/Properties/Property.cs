@@ -10,8 +10,5 @@ namespace Pelbemex.GarleDor.Hardware.Sensors.Properties
     [DataContract(Namespace = "http://www.pelbemex.example/Pelbemex.GarleDor.Hardware.Sensors.Properties", IsReference = true)]
     public abstract class Property<T> : BaseProperty
     {
-        public Property()
-        {
-        }
     }
 }

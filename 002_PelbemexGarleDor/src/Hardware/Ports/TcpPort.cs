@@ -126,7 +126,7 @@ namespace Pelbemex.GarleDor.Hardware.Ports
         /// <summary>
         /// Reads count bytes, or throws when the stream ends first.
         /// </summary>
-        public static byte[] ReadExactly(Stream s, int count)
+        private static byte[] ReadExactly(Stream s, int count)
         {
             byte[] data = new byte[count];
             int read = 0;

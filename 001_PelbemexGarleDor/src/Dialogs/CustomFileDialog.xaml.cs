@@ -226,17 +226,24 @@ namespace Pelbemex.GarleDor.Dialogs
                 // Order of entries: "..." first, then folders, then matching files.
                 Files.Add(new FileItem(parent.FullName, true, "..."));
             }
-            foreach (string d in Directory.GetDirectories(CurrentPath))
+            try
             {
-                Files.Add(new FileItem(d, true));
-            }
-            foreach (string f in Directory.GetFiles(CurrentPath))
-            {
-                // Exact comparison including the dot: ".clxp" matches "a.clxp" but not "a.CLXP".
-                if (Path.GetExtension(f) == FilterExtension)
+                foreach (string d in Directory.GetDirectories(CurrentPath))
                 {
-                    Files.Add(new FileItem(f));
+                    Files.Add(new FileItem(d, true));
                 }
+                foreach (string f in Directory.GetFiles(CurrentPath))
+                {
+                    // Exact comparison including the dot: ".clxp" matches "a.clxp" but not "a.CLXP".
+                    if (Path.GetExtension(f) == FilterExtension)
+                    {
+                        Files.Add(new FileItem(f));
+                    }
+                }
+            }
+            catch (UnauthorizedAccessException)
+            {
+                // A folder that can't be read lists only "...", the way back out.
             }
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Files"));
         }
@@ -253,8 +260,9 @@ namespace Pelbemex.GarleDor.Dialogs
             {
                 foreach (DriveInfo drive in DriveInfo.GetDrives())
                 {
-                    // An IOException here, e.g. from a drive that is not ready, stops the loop.
-                    // Drives added before it stay listed.
+                    // A drive that is not ready, e.g. an empty optical drive, has no label to read
+                    // and is skipped.
+                    if (!drive.IsReady) continue;
                     if (drive.VolumeLabel == "")
                     {
                         Places.Add(new FileItem(drive.Name, true, drive.Name));

@@ -101,7 +101,7 @@ namespace Pelbemex.GarleDor.Dialogs
 
             // Open dialog
 
-            SelectionDialog dialog = new SelectionDialog("Copy " + this.Name + " settings to..", new List<Object>(items),
+            SelectionDialog dialog = new SelectionDialog("Copy " + this.SelectedCapability.Name + " settings to..", new List<Object>(items),
                 Application.Current.FindResource("itemSelectionTemplate") as DataTemplate);
 
             bool? result = (Application.Current.MainWindow as MainWindow).ShowDimDialog(dialog);

@@ -116,13 +116,14 @@ namespace Pelbemex.GarleDor.Grids
                 try
                 {
                     // WPF throws if the element is still a child of another panel. The error is
-                    // only written to the console, and the element is still recorded as belonging
-                    // here.
+                    // written to the console, and the element is neither recorded as belonging
+                    // here nor positioned.
                     this.Children.Add(e);
                 }
                 catch(Exception ex)
                 {
                     Console.WriteLine(ex);
+                    return;
                 }
                 ge.ParentGridView = this;
             }

@@ -235,8 +235,8 @@ namespace Pelbemex.GarleDor.Grids
         {
             get { return this.width; }
             // Each view gets the new column count and is re-solved. If a view can't be solved, or
-            // solving throws, that view gets its old column count back and the stored width stays
-            // unchanged.
+            // solving throws, that view and the views before it get the stored width back and the
+            // stored width stays unchanged.
             set
             {
                 foreach (GridView view in GridViews)
@@ -254,6 +254,11 @@ namespace Pelbemex.GarleDor.Grids
                     catch (Exception)
                     {
                         view.Columns = lastCol;
+                        foreach (GridView solved in GridViews.TakeWhile(v => v != view))
+                        {
+                            solved.Columns = this.width;
+                            solved.Resolver.SolveClean();
+                        }
                         return;
                     }
 
@@ -282,6 +287,11 @@ namespace Pelbemex.GarleDor.Grids
                     catch (Exception)
                     {
                         view.Rows = lastRow;
+                        // Setting Rows re-solves the view.
+                        foreach (GridView solved in GridViews.TakeWhile(v => v != view))
+                        {
+                            solved.Rows = this.height;
+                        }
                         return;
                     }
                 }
@@ -378,8 +388,8 @@ namespace Pelbemex.GarleDor.Grids
 
         /// <summary>
         /// A null destination places an unparented element, or detaches an element that already has
-        /// a view. Returns false only when the destination has no free space; the element then
-        /// stays where it was.
+        /// a view. Returns false when the destination has no free space or can't be solved there;
+        /// the element then stays where it was.
         /// </summary>
         public bool MoveGridElement(IGridElement ge, GridView destination)
         {
@@ -406,7 +416,13 @@ namespace Pelbemex.GarleDor.Grids
                     // The element leaves its old view, cells included, before it is solved into
                     // the destination.
                     ge.ParentGridView.RemoveGridElement(ge);
-                    destination.Resolver.SolveFor(ge, destinationLayout.GetX(slot), destinationLayout.GetY(slot), ge.Columns, ge.Rows);
+                    if (!destination.Resolver.SolveFor(ge, destinationLayout.GetX(slot), destinationLayout.GetY(slot), ge.Columns, ge.Rows))
+                    {
+                        // RemoveGridElement leaves ParentGridView set, so the element goes back there.
+                        ge.ParentGridView.Resolver.SolveFor(ge, ge.X, ge.Y, ge.Columns, ge.Rows);
+                        ge.ParentGridView.AddGridElement(ge);
+                        return false;
+                    }
                     destination.AddGridElement(ge);
 
                     // Trims at most one trailing page per move, and only when the last two pages
@@ -419,6 +435,10 @@ namespace Pelbemex.GarleDor.Grids
                         if (chLast == 0 && ch == 0)
                         {
                             GridViews.Remove(GridViews.Last());
+                            if (this.CurrentViewIndex >= this.ViewCount)
+                            {
+                                this.CurrentViewIndex = this.ViewCount - 1;
+                            }
                         }
                     }
 

@@ -147,7 +147,7 @@ namespace Pelbemex.GarleDor.Hardware
             get
             {
                 int index = AddedPortInterfaces.IndexOf(SelectedAddedPortInterface);
-                if (index - 1 > 0)
+                if (index - 1 >= 0)
                     return AddedPortInterfaces[index - 1];
                 else
                     return null;
@@ -456,7 +456,7 @@ namespace Pelbemex.GarleDor.Hardware
 
             aesSecCryptoProv.Padding = PaddingMode.PKCS7;
             String pathToPelbemex = System.IO.Path.Combine(Environment.ExpandEnvironmentVariables("%HOMEDRIVE%%HOMEPATH%"), ".pelbemex");
-            Directory.CreateDirectory(pathToPelbemex);
+            Directory.CreateDirectory(System.IO.Path.Combine(pathToPelbemex, @"Config\"));
 
             // These known types let DataContractSerializer read the sensor subclasses stored
             // inside an interface profile.
@@ -470,8 +470,8 @@ namespace Pelbemex.GarleDor.Hardware
             System.Runtime.Serialization.DataContractSerializer dcs = new System.Runtime.Serialization.DataContractSerializer(typeof(PortInterface), knownTypes);
 
             // GetFiles returns full paths, and Path.Combine returns its last argument unchanged
-            // when that argument is absolute, so the combined paths below equal fileName. Only the
-            // root folder is created, so Config must already exist.
+            // when that argument is absolute, so the combined paths below equal fileName. Config
+            // is created above when missing.
             String[] pInterfaceNames = Directory.GetFiles(System.IO.Path.Combine(pathToPelbemex, @"Config\"), "*.clxi");
 
             // The list is only created when missing, so calling this again appends the profiles a
@@ -528,7 +528,7 @@ namespace Pelbemex.GarleDor.Hardware
             aesSecCryptoProv.Padding = PaddingMode.PKCS7;
 
             String pathToPelbemex = System.IO.Path.Combine(Environment.ExpandEnvironmentVariables("%HOMEDRIVE%%HOMEPATH%"), ".pelbemex");
-            Directory.CreateDirectory(pathToPelbemex);
+            Directory.CreateDirectory(System.IO.Path.Combine(pathToPelbemex, @"Config\"));
 
             String[] sensorNames = Directory.GetFiles(System.IO.Path.Combine(pathToPelbemex, @"Config\"), "*.clxs");
             SensorTemplates = new List<Sensor>();
@@ -827,6 +827,7 @@ namespace Pelbemex.GarleDor.Hardware
             // Find blocks the calling thread until the search duration in FindCriteria has
             // elapsed. If discovery fails, an empty list is returned.
             endpoints = discoveryClient.Find(new FindCriteria(typeof(IRemoteInterfaceService))).Endpoints;
+            discoveryClient.Close();
     
             }
             catch (Exception e)
@@ -954,17 +955,17 @@ namespace Pelbemex.GarleDor.Hardware
         /// <param name="s"></param>
         public void RemoveSensor(Sensor s)
         {
-            // Only sensors of the selected interface are removed: the view is detached first, then
-            // the sensor is removed from the list, and then any bridge the server holds for it is
-            // dropped.
-            if (SelectedAddedPortInterface != null && SelectedAddedPortInterface.Sensors.Contains(s))
+            // The view is detached first, then the sensor is removed from the interface that holds
+            // it, and then any bridge the server holds for it is dropped.
+            PortInterface holder = AddedPortInterfaces.FirstOrDefault(p => p.Sensors.Contains(s));
+            if (holder != null)
             {
                 SensorViewControl ctrl = SensorGroupManager.FindSensorViewControl(s);
                 if (ctrl != null) //just in case
                 {
                     SensorGroupManager.MoveSensorView(ctrl, null);
                 }
-                selectedAddedPortInterface.Sensors.Remove(s);
+                holder.Sensors.Remove(s);
                 //Remove sensor from bridge
                 ClientPortBridgeManager manager = (System.Windows.Application.Current.MainWindow as MainWindow).Server.BridgeManager;
                 ClientPortBridge bridge = manager.FindBridge(s);

@@ -73,8 +73,9 @@ namespace Pelbemex.GarleDor.Grids.Elements
         protected override void OnDragEnter(DragEventArgs e)
         {
             // Preview the drop by taking the colour of the element carried in the drag's
-            // GridElementDataObject.
-            IGridElement el = (e.Data.GetData(typeof(GridElementDataObject)) as GridElementDataObject).Data;
+            // GridElementDataObject. Other data, such as a file, leaves the cell as it is.
+            IGridElement el = (e.Data.GetData(typeof(GridElementDataObject)) as GridElementDataObject)?.Data;
+            if (el == null) return;
             Colour = el.Colour;
             RaisePropertyChanged("Colour");
         }
@@ -87,8 +88,11 @@ namespace Pelbemex.GarleDor.Grids.Elements
 
         protected override void OnDrop(DragEventArgs e)
         {
+            // The cell was only coloured to preview the drop, so it turns transparent again.
+            Colour = Brushes.Transparent;
             RaisePropertyChanged("Colour");
-            IGridElement el = (e.Data.GetData(typeof(GridElementDataObject)) as GridElementDataObject).Data;
+            IGridElement el = (e.Data.GetData(typeof(GridElementDataObject)) as GridElementDataObject)?.Data;
+            if (el == null) return;
             // Swap grid positions. The dragged element's coordinates are kept in locals before
             // being overwritten, so each side ends at the other's old cell. Example: element at
             // (2,0), this cell at (1,3), giving element (1,3) and cell (2,0).

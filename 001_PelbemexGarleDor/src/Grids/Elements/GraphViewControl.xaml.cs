@@ -163,14 +163,17 @@ namespace Pelbemex.GarleDor.Grids.Elements
 
         private void T_Elapsed(object sender, ElapsedEventArgs e)
         {
-            foreach (SeriesRenderer sr in SeriesRenderers)
+            // Elapsed runs on a thread-pool thread, so the renderers, which the UI thread adds and
+            // redraws, and the invalidation are handled on the UI dispatcher.
+            Application.Current.Dispatcher.Invoke(() =>
             {
-                double now = DateTimeToDaysConverter.DateTimeToDays();
-                sr.ProcessSet(now);
-            }
+                foreach (SeriesRenderer sr in SeriesRenderers)
+                {
+                    double now = DateTimeToDaysConverter.DateTimeToDays();
+                    sr.ProcessSet(now);
+                }
+            });
             ResetTimer();
-            // Elapsed runs on a thread-pool thread, so invalidation has to be marshalled to the UI
-            // dispatcher.
             Application.Current.Dispatcher.Invoke(InvalidateVisual);
         }
 
@@ -193,7 +196,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
             e.Handled = true;
             GridElementDataObject gedo = e.Data.GetData(typeof(GridElementDataObject)) as GridElementDataObject;
             offset = 0;
-            if (gedo.Data is ITemperatureSeries|| gedo.Data is GroupViewControl )
+            if (gedo?.Data is ITemperatureSeries|| gedo?.Data is GroupViewControl )
             {
                 if (gedo.Data is GroupViewControl)
                 {
@@ -291,6 +294,8 @@ namespace Pelbemex.GarleDor.Grids.Elements
                 // Outside edit mode the control drags itself. OnDragOver sees a GraphViewControl
                 // payload and treats it as a scroll.
                 DragDrop.DoDragDrop(this, new GridElementDataObject(this, GridElementAction.Fill, e.GetPosition(this)), DragDropEffects.Link);
+                // The drag has ended, on this control or elsewhere, so the next scroll starts from 0.
+                offset = 0;
             }
             base.OnMouseDown(e);
         }
@@ -304,7 +309,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
                 e.Handled = true;
                 Point p = e.GetPosition(this);
 
-                if (gedo.Data is GraphViewControl)
+                if (gedo?.Data is GraphViewControl)
                 {
                     if (!IsScrolling)
                     {
@@ -318,13 +323,13 @@ namespace Pelbemex.GarleDor.Grids.Elements
                     // diffPos is measured from the drag start, so offset holds the previous value
                     // and only the change since the last DragOver is applied. Dragging right 100
                     // px on a 500 px plot moves the end back by a fifth of the window. OnDrop
-                    // resets offset to 0 for the next drag.
+                    // and OnMouseDown reset offset to 0 for the next drag.
                     offsetTime += (diffPos.X - offset) / graphPixels.Width * TimeWindow;
                     offset = diffPos.X;
                     Application.Current.Dispatcher.Invoke(InvalidateVisual);
                 }
             }
-            else if(gedo.Data is GroupViewControl)
+            else if(gedo?.Data is GroupViewControl)
             {
                 e.Handled = true;
             }
@@ -505,8 +510,9 @@ namespace Pelbemex.GarleDor.Grids.Elements
                 }
             }
 
-            // The padding is 5% of maxY itself, not of the range. A max of 40 becomes 42.
-            maxY += maxY * 0.05;
+            // The padding is 5% of maxY's size, not of the range. A max of 40 becomes 42, and a
+            // max of -20 becomes -19.
+            maxY *= maxY < 0 ? 0.95 : 1.05;
 
             // A span under 5 is widened to exactly 5 around its midpoint, so min 20 and max 21
             // become 18 to 23. With no series, maxY is -infinity and minY is +infinity, so the

@@ -387,6 +387,8 @@ namespace Pelbemex.GarleDor.Grids.Elements
             }
 
             CurrentGroupViewGrid.Resolver.SolveClean();
+            // A sensor that leaves or joins may carry the group's highest alarm.
+            Svc_PropertyChanged(this, new PropertyChangedEventArgs("HighestAlarmPriority"));
             
             RaisePropertyChanged("SensorVisible");
             RaisePropertyChanged("SensorTotal");
@@ -454,7 +456,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
         /// </summary>
         protected override void OnDrop(DragEventArgs e)
         {
-            IGridElement ge = (e.Data.GetData(typeof(GridElementDataObject)) as GridElementDataObject).Data;
+            IGridElement ge = (e.Data.GetData(typeof(GridElementDataObject)) as GridElementDataObject)?.Data;
             if(ge is SensorViewControl)
             {
                 SensorViewControl svc = ge as SensorViewControl;
@@ -475,7 +477,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
         /// <summary>
         /// Runs on a change to any member sensor's DataPoints and appends one group point. The
         /// value is the mean of the attached sensors' current temperatures: readings of 20, 22 and
-        /// 24 give 22.
+        /// 24 give 22. While no sensor is attached, no point is added.
         /// </summary>
         private void dataPointAdded(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -489,6 +491,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
                     total_t += 1;
                 }
             }
+            if (total_t == 0) return;
 
             double t = DateTimeToDaysConverter.DateTimeToDays();
             double temp = total / total_t;

@@ -59,12 +59,16 @@ namespace Pelbemex.GarleDor.Grids.Elements
                     return this.colour;
                 }
             }
-            // Without a parent group the assigned value is dropped.
+            // Without a parent group the value is kept here.
             set
             {
                 if (ParentGroup != null)
                 {
                     (ParentGroup as IGridElement).Colour = value;
+                }
+                else
+                {
+                    this.colour = value;
                 }
             }
         }
@@ -203,7 +207,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
         /// </summary>
         protected override void OnDrop(DragEventArgs e)
         {
-            IGridElement ge = (e.Data.GetData(typeof(GridElementDataObject)) as GridElementDataObject).Data;
+            IGridElement ge = (e.Data.GetData(typeof(GridElementDataObject)) as GridElementDataObject)?.Data;
             if (ge is SensorViewControl)
             {
                 SensorViewControl svc = ge as SensorViewControl;
@@ -228,7 +232,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
         protected override void OnMouseDown(MouseButtonEventArgs e)
         {
             GroupViewControl gvc = (ParentGroup as GroupViewControl);
-            if (gvc.ParentGridView.ParentGridViewManager.EditMode)
+            if (gvc != null && gvc.ParentGridView.ParentGridViewManager.EditMode)
             {
                 DragDrop.DoDragDrop(this, new GridElementDataObject((gvc as IGridElement), GridElementAction.Move, e.GetPosition(gvc)), DragDropEffects.Move);
             }
@@ -240,8 +244,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
         public ObservableCollection<Point> DataPoints { get; set; }
 
         /// <summary>
-        /// Reading this throws while there are no points, or while the last point is NaN (a
-        /// group with no attached sensor).
+        /// Reading this throws while there are no points, or while the last point is NaN.
         /// </summary>
         public double CurrentTemperature 
         { 

@@ -270,8 +270,8 @@ namespace Pelbemex.GarleDor.Grids.Elements
                 TransformGroup tr = new TransformGroup();
                 tr.Children.Add(new TranslateTransform(-newRect.Left, -newRect.Bottom));
                 // X values appear to be days, scaled by 86400 to seconds and then by resX; Y is
-                // scaled by resY.
-                tr.Children.Add(new ScaleTransform((86400 * resX), resY));
+                // scaled by -resY, so the highest value (Bottom, moved to 0) is drawn at the top.
+                tr.Children.Add(new ScaleTransform((86400 * resX), -resY));
 
                 PathGeometry transFormed = PeriodGeometry;
                 transFormed.Transform = tr;
@@ -310,13 +310,13 @@ namespace Pelbemex.GarleDor.Grids.Elements
 
                 SetTimeWindow(timeStart, cacheBounds.Left);
 
-                Point p1 = new Point(timeStart, Math.Min(PeriodMinY, cacheBounds.Bottom));
-                Point p2 = new Point(cacheBounds.Right, Math.Max(PeriodMaxY, cacheBounds.Top));
+                Point p1 = new Point(timeStart, Math.Min(PeriodMinY, cacheBounds.Top));
+                Point p2 = new Point(cacheBounds.Right, Math.Max(PeriodMaxY, cacheBounds.Bottom));
                 Rect newRect = new Rect(p1, p2);
 
                 TransformGroup tr2 = new TransformGroup();
                 tr2.Children.Add(new TranslateTransform(-newRect.Left, -newRect.Bottom));
-                tr2.Children.Add(new ScaleTransform((86400 * resX), resY));
+                tr2.Children.Add(new ScaleTransform((86400 * resX), -resY));
 
                 // The cached image's bottom-left corner, moved into the new image's coordinates,
                 // is where the old bitmap is drawn.
@@ -337,7 +337,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
 
                 int width = (int)visual.ContentBounds.Width;
                 int height = (int)visual.ContentBounds.Height;
-                if (width < 0 || height < 0)
+                if (width <= 0 || height <= 0)
                 {
                     width = 1;
                     height = 1;
@@ -369,15 +369,15 @@ namespace Pelbemex.GarleDor.Grids.Elements
                 }
                 else
                 {
-                    p1 = new Point(cacheBounds.Right, Math.Min(PeriodMinY, cacheBounds.Bottom));
-                    p2 = new Point(timeEnd, Math.Max(PeriodMaxY, cacheBounds.Top));
+                    p1 = new Point(cacheBounds.Right, Math.Min(PeriodMinY, cacheBounds.Top));
+                    p2 = new Point(timeEnd, Math.Max(PeriodMaxY, cacheBounds.Bottom));
                 }
 
                 Rect newRect = new Rect(p1,p2);
 
                 TransformGroup tr = new TransformGroup();
                 tr.Children.Add(new TranslateTransform(-newRect.Left, -newRect.Bottom));
-                tr.Children.Add(new ScaleTransform((86400 * resX), resY));
+                tr.Children.Add(new ScaleTransform((86400 * resX), -resY));
 
                 Point thisDrawStart = tr.Transform(cacheBounds.BottomLeft);
 
@@ -397,7 +397,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
 
                 int width = (int)visual.ContentBounds.Width;
                 int height = (int)visual.ContentBounds.Height;
-                if (width < 0 || height < 0)
+                if (width <= 0 || height <= 0)
                 {
                     width = 1;
                     height = 1;

@@ -117,6 +117,8 @@ namespace Pelbemex.GarleDor.XAML.Dialogs
 
         private void Dc_FindCompleted(object sender, FindCompletedEventArgs e)
         {
+            // Each search makes its own client, which is done with once its search has ended.
+            if (e.Error == null) (sender as DiscoveryClient).Close();
             IsWorking = false;
             RaisePropertyChanged("IsWorking");
         }

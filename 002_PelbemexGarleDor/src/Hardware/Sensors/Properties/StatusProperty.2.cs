@@ -66,7 +66,8 @@ namespace Pelbemex.GarleDor.Hardware.Sensors.Properties
         private T collapseItems()
         {
             dynamic sum = 0;
-            // Items is iterated without a null check, unlike expandItems.
+            if (Items == null) return (T) sum;
+
             foreach (StatusItemProperty item in Items)
             {
                 // Keeps only the low BitSize bits of the linked value, then shifts them to

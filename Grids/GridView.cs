@@ -79,9 +79,9 @@ namespace Pelbemex.GarleDor.Grids
 
             this.AllowDrop = true;
 
-            this.Background = (Brush)System.Windows.Media.Brushes.Transparent;
+            this.Background = System.Windows.Media.Brushes.Transparent;
 
-            (System.Windows.Application.Current.MainWindow as MainWindow).EditModeChanged += GridView_EditModeChanged; ;
+            (System.Windows.Application.Current.MainWindow as MainWindow).EditModeChanged += GridView_EditModeChanged;
         }
 
         private void GridView_EditModeChanged(object sender, EventArgs e)

@@ -430,9 +430,9 @@ namespace Pelbemex.GarleDor.Grids
                     if (GridViews.Count > 1)
                     {
                         int chLast = GridViews.Last().Children.Count;
-                        int ch = GridViews[GridViews.Count - 2].Children.Count;
+                        int chBeforeLast = GridViews[GridViews.Count - 2].Children.Count;
 
-                        if (chLast == 0 && ch == 0)
+                        if (chLast == 0 && chBeforeLast == 0)
                         {
                             GridViews.Remove(GridViews.Last());
                             if (this.CurrentViewIndex >= this.ViewCount)

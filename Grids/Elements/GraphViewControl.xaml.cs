@@ -169,8 +169,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
             {
                 foreach (SeriesRenderer sr in SeriesRenderers)
                 {
-                    double now = DateTimeToDaysConverter.DateTimeToDays();
-                    sr.ProcessSet(now);
+                    sr.ProcessSet(DateTimeToDaysConverter.DateTimeToDays());
                 }
             });
             ResetTimer();
@@ -200,11 +199,11 @@ namespace Pelbemex.GarleDor.Grids.Elements
             {
                 if (gedo.Data is GroupViewControl)
                 {
-                    GroupViewControl m = gedo.Data as GroupViewControl;
-                    if (m.IsViewExpanded)
+                    GroupViewControl groupView = gedo.Data as GroupViewControl;
+                    if (groupView.IsViewExpanded)
                     {
                         // An expanded group adds only the first child of its expanded grid.
-                        AddSeries(m.ExpandedGroupViewGrid.Children[0] as ITemperatureSeries);
+                        AddSeries(groupView.ExpandedGroupViewGrid.Children[0] as ITemperatureSeries);
                     }
                     else
                     {
@@ -219,18 +218,17 @@ namespace Pelbemex.GarleDor.Grids.Elements
                         bool? result = (Application.Current.MainWindow as MainWindow).ShowDimDialog(cd);
                         if (result == true)
                         {
-                            int i = cd.OptionResult;
                             // The values match the button options: 2 adds the group average, 1
                             // adds every sensor, 0 cancels.
-                            switch (i)
+                            switch (cd.OptionResult)
                             {
                                 case 0:
                                     break;
                                 case 2:
-                                    AddSeries(m.HeaderView);
+                                    AddSeries(groupView.HeaderView);
                                     break;
                                 case 1:
-                                    foreach (SensorViewControl v in m.SensorViewControls)
+                                    foreach (SensorViewControl v in groupView.SensorViewControls)
                                     {
                                         AddSeries(v);
                                     }
@@ -491,7 +489,6 @@ namespace Pelbemex.GarleDor.Grids.Elements
                 graphWidth = 0;
             }
             graphPixels = new Rect(origin.X + border, border, graphWidth, graphHeight);
-            double computedIncrement = TimeWindow / graphPixels.Width;
             maxY = double.NegativeInfinity;
             minY = double.PositiveInfinity;
 
@@ -534,10 +531,10 @@ namespace Pelbemex.GarleDor.Grids.Elements
             }
             prevMaxY = maxY;
             prevMinY = minY;
-            double maxDays = 0;
+            double yMargin = 0;
             // Rect normalises its corners, so Top holds the lower value (minY) and Bottom the
             // higher (maxY). Every use of Top and Bottom below depends on this.
-            graphUnits = new Rect(new Point(startPeriod, minY - maxDays), new Point(endPeriod, maxY + maxDays));
+            graphUnits = new Rect(new Point(startPeriod, minY - yMargin), new Point(endPeriod, maxY + yMargin));
         }
 
         public List<SeriesRendererPacket> GenerateGraphs()
@@ -604,10 +601,10 @@ namespace Pelbemex.GarleDor.Grids.Elements
 
             if (SeriesRenderers.Count != 0)
             {
-                double day = 1.0d / 60.0d / 60.0d / 24.0d;
+                double second = 1.0d / 60.0d / 60.0d / 24.0d;
                 // About one vertical gridline per 100 px and one horizontal line per 50 px. Time
                 // steps snap to 1, 2, 5, 15, 30 or 60 seconds times a power of ten.
-                double incX = GetNearestIncrement(graphPixels.Width / 100, graphUnits.Width, new List<double> { day, day * 2, day * 5, day * 15, day * 30, day * 60 });
+                double incX = GetNearestIncrement(graphPixels.Width / 100, graphUnits.Width, new List<double> { second, second * 2, second * 5, second * 15, second * 30, second * 60 });
                 double incY = GetNearestIncrement(graphPixels.Height / 50, FloatToStringCelciusConverter.Convert(graphUnits.Height, false), new List<double> { 1, 2, 5 });
 
                 PathGeometry pg = GetGridlines(incX, incY);

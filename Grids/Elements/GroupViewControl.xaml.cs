@@ -444,7 +444,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
         {
             if (ParentGridView.ParentGridViewManager.EditMode)
             {
-                DragDrop.DoDragDrop(this, new GridElementDataObject(this as IGridElement, GridElementAction.Resize, e.GetPosition(this)), DragDropEffects.Move);
+                DragDrop.DoDragDrop(this, new GridElementDataObject(this, GridElementAction.Resize, e.GetPosition(this)), DragDropEffects.Move);
             }
 
             base.OnMouseDown(e);
@@ -482,20 +482,18 @@ namespace Pelbemex.GarleDor.Grids.Elements
         private void dataPointAdded(object sender, NotifyCollectionChangedEventArgs e)
         {
             double total = 0;
-            int total_t = 0;
+            int attachedCount = 0;
             foreach (SensorViewControl svc in SensorViewControls)
             {
                 if (svc.Sensor.IsAttached)
                 {
                     total += svc.CurrentTemperature;
-                    total_t += 1;
+                    attachedCount += 1;
                 }
             }
-            if (total_t == 0) return;
+            if (attachedCount == 0) return;
 
-            double t = DateTimeToDaysConverter.DateTimeToDays();
-            double temp = total / total_t;
-            Point nextPoint = new Point(t, temp);
+            Point nextPoint = new Point(DateTimeToDaysConverter.DateTimeToDays(), total / attachedCount);
 
 
             // Min and max start at infinities, so the first point sets both of them.

@@ -234,7 +234,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
             GroupViewControl gvc = (ParentGroup as GroupViewControl);
             if (gvc != null && gvc.ParentGridView.ParentGridViewManager.EditMode)
             {
-                DragDrop.DoDragDrop(this, new GridElementDataObject((gvc as IGridElement), GridElementAction.Move, e.GetPosition(gvc)), DragDropEffects.Move);
+                DragDrop.DoDragDrop(this, new GridElementDataObject(gvc, GridElementAction.Move, e.GetPosition(gvc)), DragDropEffects.Move);
             }
 
             e.Handled = true;

@@ -4,7 +4,7 @@ using System.Windows.Media;
 namespace Pelbemex.GarleDor.Grids.Elements
 {
     /// <summary>
-    /// Describes an object which can be member of a <see cref="GridElementManager"/>
+    /// Describes an object which can be member of a <see cref="GridView"/>
     /// </summary>
     public interface IGridElement
     {

@@ -39,8 +39,7 @@ namespace Pelbemex.GarleDor.Grids.Elements
         {
             double xVal = DateTimeToDaysConverter.DateTimeToDays();
             double yVal = Convert.ToDouble(prop.Value);
-            Point p = new Point(xVal, yVal);
-            DataPoints.Add(p);
+            DataPoints.Add(new Point(xVal, yVal));
         }
     }
 }

@@ -19,17 +19,17 @@ namespace Pelbemex.GarleDor.Grids.Resolvers
         /// </summary>
         public override bool SolveFor(IGridElement ge, int x, int y, int w, int h)
         {
-            IGridElement fitGridEle = GridLayout.GetAllocation(x, y);
-            if (fitGridEle != null)
+            IGridElement dropTarget = GridLayout.GetAllocation(x, y);
+            if (dropTarget != null)
             {
                 int dropTargetIndex =
-                    GridView.Children.IndexOf(fitGridEle as UIElement);
+                    GridView.Children.IndexOf(dropTarget as UIElement);
                 // Returns false when the cell is empty or its element is not a direct child.
                 if (dropTargetIndex != -1)
                 {
-                    UIElement pDragElemCo = ge as UIElement;
-                    GridView.Children.Remove(pDragElemCo);
-                    GridView.Children.Insert(dropTargetIndex, pDragElemCo);
+                    UIElement dragElement = ge as UIElement;
+                    GridView.Children.Remove(dragElement);
+                    GridView.Children.Insert(dropTargetIndex, dragElement);
                     return SolveClean();
                 }
             }

@@ -15,14 +15,14 @@ namespace Pelbemex.GarleDor
         {
 
             EndpointAddress ServiceAddress;
-            ChannelFactory<IRemoteInterfaceService> pipeFactory;
+            ChannelFactory<IRemoteInterfaceService> channelFactory;
 
             ServiceAddress = new EndpointAddress(uri);
 
             // The binding uses SecurityMode.None, so the server endpoint must also be configured
             // with no security or the channel will fail to open.
-            pipeFactory = new ChannelFactory<IRemoteInterfaceService>(new NetTcpBinding(SecurityMode.None), ServiceAddress);
-            service = pipeFactory.CreateChannel();
+            channelFactory = new ChannelFactory<IRemoteInterfaceService>(new NetTcpBinding(SecurityMode.None), ServiceAddress);
+            service = channelFactory.CreateChannel();
 
         }
         

@@ -92,8 +92,8 @@ namespace Pelbemex.GarleDor.CustomControls
 
                 // draws a status marker for the adorned element
                 var color = Colors.Green;
-                var greenBrush = new SolidColorBrush(color);
-                var whiteBrush = new SolidColorBrush(Colors.White);
+                var renderBrush = new SolidColorBrush(color);
+                var textBrush = new SolidColorBrush(Colors.White);
 
                 string indicator = "✓";
                 // Pending switches the marker to black "!" on yellow; otherwise a white tick on
@@ -101,8 +101,8 @@ namespace Pelbemex.GarleDor.CustomControls
                 if (((CustomTextBox)this.AdornedElement).Pending)
                 {
                     color = System.Windows.Media.Colors.Yellow;
-                    greenBrush = new SolidColorBrush(color);
-                    whiteBrush = new SolidColorBrush(Colors.Black);
+                    renderBrush = new SolidColorBrush(color);
+                    textBrush = new SolidColorBrush(Colors.Black);
                     indicator = "!";
                     this.ToolTip = "Pending";
                 }
@@ -117,14 +117,14 @@ namespace Pelbemex.GarleDor.CustomControls
                     renderRect.Top + renderRect.Height / 2);
                 // Radius is a quarter of the height; for a 20 px tall box the radius is 5 and the
                 // circle is 10 px wide.
-                double heightOfEllipse = (renderRect.Height / 2) * 0.50;
+                double circleRadius = (renderRect.Height / 2) * 0.50;
 
-                Pen greenPen = new Pen(new SolidColorBrush(Colors.Gray), 1);
-                drawingContext.DrawEllipse(greenBrush, greenPen, center, heightOfEllipse, heightOfEllipse);
+                Pen renderPen = new Pen(new SolidColorBrush(Colors.Gray), 1);
+                drawingContext.DrawEllipse(renderBrush, renderPen, center, circleRadius, circleRadius);
 
                 // The glyph is 80% of the circle's diameter (8 for a radius of 5); zero height is
                 // raised to 1 because FormattedText rejects a zero em size.
-                double tickHeight = 2 * heightOfEllipse * 0.8;
+                double tickHeight = 2 * circleRadius * 0.8;
                 if (tickHeight == 0)
                 {
                     tickHeight = 1;
@@ -133,7 +133,7 @@ namespace Pelbemex.GarleDor.CustomControls
                 // indicator
                 Typeface typeface = new Typeface("Arial");
                 FormattedText text = new FormattedText(indicator,
-                    System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, tickHeight, whiteBrush);
+                    System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, tickHeight, textBrush);
                 // Offsetting by half the text width and height centres the glyph on the circle.
                 Point centerForTick = new Point(center.X - (text.MinWidth / 2), center.Y - (text.Height / 2));
                 drawingContext.DrawText(text, centerForTick);

@@ -28,11 +28,11 @@ namespace Pelbemex.GarleDor.Dialogs
         /// The base constructor has already bound the old values. These are plain auto-properties,
         /// so notifications are raised to refresh the buttons.
         /// </summary>
-        public CustomDialog(string msg, string ot, string o2, string ct) : this(msg)
+        public CustomDialog(string msg, string okText, string ok2Text, string cancelText) : this(msg)
         {
-            OkText = ot;
-            Ok2Text = o2;
-            CancelText = ct;
+            OkText = okText;
+            Ok2Text = ok2Text;
+            CancelText = cancelText;
             Button2Visibility = Visibility.Visible;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("OkText"));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Ok2Text"));

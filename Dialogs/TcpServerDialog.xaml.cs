@@ -128,7 +128,7 @@ namespace Pelbemex.GarleDor.Dialogs
             }
             set
             {
-                if (value < byte.MinValue || value > byte.MaxValue) throw new Exception("Value must be between 0 and " + (byte)byte.MaxValue + "!");
+                if (value < byte.MinValue || value > byte.MaxValue) throw new Exception("Value must be between 0 and " + byte.MaxValue + "!");
                 byte3 = value;
             }
         }
@@ -181,7 +181,7 @@ namespace Pelbemex.GarleDor.Dialogs
             // Offers every sensor on a non-TCP port for exposure through the server.
             ConnectionManager2 cm = (Application.Current.MainWindow as MainWindow).cm2;
 
-            List<SensorWrapper> mappedPortInterfaceList = new List<SensorWrapper>();
+            List<SensorWrapper> sensorWrappers = new List<SensorWrapper>();
 
             foreach(PortInterface pi in cm.AddedPortInterfaces)
             {
@@ -193,13 +193,13 @@ namespace Pelbemex.GarleDor.Dialogs
                 {
                     // Each wrapper looks up an existing bridge, so sensors that are already
                     // exposed start out selected.
-                    SensorWrapper pr = new SensorWrapper(pi.Port,s,Server.BridgeManager);
-                    mappedPortInterfaceList.Add(pr);
+                    SensorWrapper wrapper = new SensorWrapper(pi.Port,s,Server.BridgeManager);
+                    sensorWrappers.Add(wrapper);
                 }
             }
             // Choices made in the selection dialog go through SensorWrapper.IsSelected, which adds
             // or removes bridges immediately.
-            SelectionDialog sd = new SelectionDialog("Select sensors", new List<Object>(mappedPortInterfaceList),Application.Current.FindResource("mappedSelectionTemplate") as DataTemplate);
+            SelectionDialog sd = new SelectionDialog("Select sensors", new List<Object>(sensorWrappers),Application.Current.FindResource("mappedSelectionTemplate") as DataTemplate);
             (Application.Current.MainWindow as MainWindow).ShowDimDialog(sd);
         }
 

@@ -377,14 +377,14 @@ namespace Pelbemex.GarleDor.Hardware
         /// <returns>List of ports that are available</returns>
         public List<IPort> LoadDisconnectedPorts()
         {
-            List<IPort> ports_backup = new List<IPort>();
-            ports_backup.AddRange(ComPort.GetDisconnectedPorts());
+            List<IPort> systemPorts = new List<IPort>();
+            systemPorts.AddRange(ComPort.GetDisconnectedPorts());
 
             List<IPort> ports = new List<IPort>();
             
             ports.Add(emptyPort);
 
-            foreach (IPort port in ports_backup)
+            foreach (IPort port in systemPorts)
             {
                 // Only ports that report IsConnected false are kept, after the shared emptyPort.
                 if (port.IsConnected == false)
@@ -488,21 +488,19 @@ namespace Pelbemex.GarleDor.Hardware
                     // the provider is shared.
                     if (MainWindow.Encrypt)
                     {
-                        using (FileStream sr = new FileStream(Path.Combine(pathToPelbemex, @"Config\", fileName), FileMode.Open))
-                        using (CryptoStream cs = new CryptoStream(sr, aesSecCryptoProv.CreateDecryptor(MainWindow.Key, MainWindow.IV), CryptoStreamMode.Read))
+                        using (FileStream stream = new FileStream(Path.Combine(pathToPelbemex, @"Config\", fileName), FileMode.Open))
+                        using (CryptoStream cs = new CryptoStream(stream, aesSecCryptoProv.CreateDecryptor(MainWindow.Key, MainWindow.IV), CryptoStreamMode.Read))
                         using (XmlReader reader = XmlReader.Create(cs))
                         {
-                            PortInterface p = (PortInterface)dcs.ReadObject(reader);
-                            PortInterfaceTemplates.Add(p);
+                            PortInterfaceTemplates.Add((PortInterface)dcs.ReadObject(reader));
                         }
                     }
                     else
                     {
-                        using (FileStream sr = new FileStream(Path.Combine(pathToPelbemex, @"Config\", fileName), FileMode.Open))
-                        using (XmlReader reader = XmlReader.Create(sr))
+                        using (FileStream stream = new FileStream(Path.Combine(pathToPelbemex, @"Config\", fileName), FileMode.Open))
+                        using (XmlReader reader = XmlReader.Create(stream))
                         {
-                            PortInterface p = (PortInterface)dcs.ReadObject(reader);
-                            PortInterfaceTemplates.Add(p);
+                            PortInterfaceTemplates.Add((PortInterface)dcs.ReadObject(reader));
                         }
                     }
                 
@@ -538,21 +536,19 @@ namespace Pelbemex.GarleDor.Hardware
                 {
                     if (MainWindow.Encrypt)
                     {
-                        using (FileStream sr = new FileStream(Path.Combine(pathToPelbemex, @"Config\", fileName), FileMode.Open))
-                        using (CryptoStream cs = new CryptoStream(sr, aesSecCryptoProv.CreateDecryptor(MainWindow.Key, MainWindow.IV), CryptoStreamMode.Read))
+                        using (FileStream stream = new FileStream(Path.Combine(pathToPelbemex, @"Config\", fileName), FileMode.Open))
+                        using (CryptoStream cs = new CryptoStream(stream, aesSecCryptoProv.CreateDecryptor(MainWindow.Key, MainWindow.IV), CryptoStreamMode.Read))
                         using (XmlReader reader = XmlReader.Create(cs))
                         {
-                            Sensor s = (Sensor)ser.ReadObject(reader);
-                            SensorTemplates.Add(s);
+                            SensorTemplates.Add((Sensor)ser.ReadObject(reader));
                         }
                     }
                     else 
                     {
-                        using (FileStream sr = new FileStream(Path.Combine(pathToPelbemex, @"Config\", fileName), FileMode.Open))
-                        using (XmlReader reader = XmlReader.Create(sr))
+                        using (FileStream stream = new FileStream(Path.Combine(pathToPelbemex, @"Config\", fileName), FileMode.Open))
+                        using (XmlReader reader = XmlReader.Create(stream))
                         {
-                            Sensor s = (Sensor)ser.ReadObject(reader);
-                            SensorTemplates.Add(s);
+                            SensorTemplates.Add((Sensor)ser.ReadObject(reader));
                         }
                     }
                     
@@ -636,7 +632,7 @@ namespace Pelbemex.GarleDor.Hardware
             // template. Remote interfaces are added as they are, so that they keep the object
             // obtained from the service.
             if (shouldClone)
-                target = (PortInterface)Clone(pi);
+                target = Clone(pi);
             else
                 target = pi;
 
@@ -796,7 +792,7 @@ namespace Pelbemex.GarleDor.Hardware
             // This uses a fixed local net.tcp endpoint. The interface is added without cloning and
             // connected only after it has been added, and failures are only written to the
             // console.
-            RemoteInterfaceServiceClient client = new RemoteInterfaceServiceClient(new Uri("net.tcp://localhost:8733/basic"));
+            RemoteInterfaceServiceClient client = new RemoteInterfaceServiceClient(new Uri("net.tcp://localhost:" + ModbusTcpServer.ServicePort + "/basic"));
             try { 
             PortInterface pInt = client.GetRemoteInterface();
                 AddPortInterface(pInt,false);
@@ -843,8 +839,7 @@ namespace Pelbemex.GarleDor.Hardware
                 try
                 {
                     RemoteInterfaceServiceClient client = new RemoteInterfaceServiceClient(endpoint.Address.Uri);
-                    TcpClientPortInterface pInterface = client.GetRemoteInterface();
-                    pInterfaces.Add(pInterface);
+                    pInterfaces.Add(client.GetRemoteInterface());
                 }
                 catch (Exception e)
                 {
@@ -926,7 +921,7 @@ namespace Pelbemex.GarleDor.Hardware
                 if (pi.Sensors.Count >= pi.SensorCap)
                     return;
                 //clonin because port interface is cloned, if not cloned, sensors still added to interface template
-                Sensor target = (Sensor)Clone(s);
+                Sensor target = Clone(s);
                 SensorGroupManager.MoveSensorView(new SensorViewControl(pi.AddSensor(target, AddedSensors)), null);
                 RaisePropertyChanged("AddedSensors");
                 pi.RaisePropertyChanged("IsSensorCountZero");

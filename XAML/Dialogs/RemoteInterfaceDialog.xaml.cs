@@ -131,18 +131,18 @@ namespace Pelbemex.GarleDor.XAML.Dialogs
                 // Raised once per endpoint found. Each one is queried for its interface before the
                 // search completes, and a failing endpoint is logged and skipped without stopping
                 // the search.
-                RemoteInterfaceServiceClient t = new RemoteInterfaceServiceClient(e.EndpointDiscoveryMetadata.Address.Uri);
+                RemoteInterfaceServiceClient client = new RemoteInterfaceServiceClient(e.EndpointDiscoveryMetadata.Address.Uri);
 
 
-                RemotePortInterfaceWrapper w = new RemotePortInterfaceWrapper(t.GetRemoteInterface());
+                RemotePortInterfaceWrapper w = new RemotePortInterfaceWrapper(client.GetRemoteInterface());
                 bool match = false;
-                foreach (RemotePortInterfaceWrapper pi in Interfaces)
+                foreach (RemotePortInterfaceWrapper listed in Interfaces)
                 {
                     // Compares against every listed entry, configured ones included, so an
                     // endpoint found again on a repeated search or already configured is not added
                     // twice. A null address from a wrapper without an interface throws here and is
                     // caught below, skipping this endpoint.
-                    if (IpEquals(w.GetIp(), pi.GetIp()))
+                    if (IpEquals(w.GetIp(), listed.GetIp()))
                     {
                         match = true;
                     }

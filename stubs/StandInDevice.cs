@@ -2,6 +2,7 @@
 // each a map of holding registers. It answers read (0x03) and write (0x10) frames by computing
 // the reply from the request and the map. Compiled by the tests only.
 using Pelbemex.GarleDor.Hardware.DataFraming;
+using Pelbemex.GarleDor.Hardware.DataFraming.Requests;
 using Pelbemex.GarleDor.Hardware.Filtering;
 using Pelbemex.GarleDor.Hardware.Ports;
 using System;
@@ -75,10 +76,10 @@ namespace Pelbemex.GarleDor.Stubs
                 ushort start = (ushort)((pdu[1] << 8) | pdu[2]);
                 ushort count = (ushort)((pdu[3] << 8) | pdu[4]);
                 byte[] answer;
-                if (pdu[0] == 0x03)
+                if (pdu[0] == Request.ReadHoldingRegisters)
                 {
                     answer = new byte[2 + 2 * count];
-                    answer[0] = 0x03;
+                    answer[0] = Request.ReadHoldingRegisters;
                     answer[1] = (byte)(2 * count);
                     for (int i = 0; i < count; i++)
                     {
@@ -92,7 +93,7 @@ namespace Pelbemex.GarleDor.Stubs
                         answer[3 + 2 * i] = (byte)v;
                     }
                 }
-                else if (pdu[0] == 0x10)
+                else if (pdu[0] == Request.WriteMultipleRegisters)
                 {
                     for (int i = 0; i < count; i++)
                     {

@@ -18,8 +18,8 @@ namespace GarleDor.Tests
     {
         private static T Load<T>(string file, DataContractSerializer dcs)
         {
-            using (FileStream sr = File.OpenRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", file)))
-            using (XmlReader reader = XmlReader.Create(sr))
+            using (FileStream stream = File.OpenRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", file)))
+            using (XmlReader reader = XmlReader.Create(stream))
             {
                 return (T)dcs.ReadObject(reader);
             }

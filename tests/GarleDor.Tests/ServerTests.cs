@@ -73,7 +73,7 @@ namespace GarleDor.Tests
             try
             {
                 this.Start();
-                pi = new RemoteInterfaceServiceClient(new Uri("net.tcp://127.0.0.1:8733/basic")).GetRemoteInterface();
+                pi = new RemoteInterfaceServiceClient(new Uri("net.tcp://127.0.0.1:" + ModbusTcpServer.ServicePort + "/basic")).GetRemoteInterface();
 
                 Assert.Equal("Test server", pi.Name);
                 Assert.Equal(new[] { 127, 0, 0, 1 }, new[] { pi.Byte0, pi.Byte1, pi.Byte2, pi.Byte3 });

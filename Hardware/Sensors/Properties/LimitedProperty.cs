@@ -75,7 +75,7 @@ namespace Pelbemex.GarleDor.Hardware.Sensors.Properties
             {
                 // Casting first means a value that is not a boxed T throws InvalidCastException
                 // before any limit check.
-                var temp = (T)value;
+                var newValue = (T)value;
                 // The range check runs only when both limits are set; if either is null, any value
                 // of type T is stored unchecked.
                 if (this.MinValue != null && this.MaxValue != null)
@@ -83,9 +83,9 @@ namespace Pelbemex.GarleDor.Hardware.Sensors.Properties
                     // Uses dynamic comparison so the >= and <= operators resolve at run time
                     // against the boxed limits; both bounds are inclusive, so a value equal to
                     // MinValue or MaxValue is accepted.
-                    if (temp >= (dynamic)this.MinValue && temp <= (dynamic)this.MaxValue)
+                    if (newValue >= (dynamic)this.MinValue && newValue <= (dynamic)this.MaxValue)
                     {
-                        base.Value = temp;
+                        base.Value = newValue;
                     }
                     else
                     {
@@ -95,7 +95,7 @@ namespace Pelbemex.GarleDor.Hardware.Sensors.Properties
                 }
                 else
                 {
-                    base.Value = temp;
+                    base.Value = newValue;
                 }
             }
         }

@@ -85,10 +85,9 @@ namespace Pelbemex.GarleDor.Hardware.Sensors.Properties
 
             foreach (StatusItemProperty item in Items)
             {
-                BaseProperty prop = item.LinkedProp;
                 // Reverses the packing. The register is shifted down by BitStart and masked to
                 // BitSize bits, so a register of 0x50 with BitStart 4 and BitSize 3 gives 5.
-                prop.StorageValue = (T) ((flags >> item.BitStart) & (uint) (Math.Pow(2, item.BitSize) - 1));
+                item.LinkedProp.StorageValue = (T) ((flags >> item.BitStart) & (uint) (Math.Pow(2, item.BitSize) - 1));
                 // The linked value now matches the device, so its pending flag is cleared. The
                 // top-level Pending is left unchanged.
                 item.LinkedProp.Pending = false;
